@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class FloorComponent : MonoBehaviour
+{
+    public Vector2 moveOffset;
+}

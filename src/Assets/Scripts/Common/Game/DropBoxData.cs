@@ -1,0 +1,5 @@
+public class DropBoxData
+{
+	public int skinId;
+	public DropBoxLevel dropBoxLevel;
+}

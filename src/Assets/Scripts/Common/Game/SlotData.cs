@@ -1,0 +1,10 @@
+public class SlotData
+{
+	public int __id;
+	public int skinId = -1;
+	public string state = "";
+	public int dropSkinId;
+	public float dropTime;
+	public float dropEndTime;
+	public DropBoxLevel dropBoxLevel;
+}

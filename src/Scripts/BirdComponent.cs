@@ -1,0 +1,93 @@
+using System.Collections.Generic;
+using UnityEngine;
+using DG.Tweening;
+using UnityEngine.U2D;
+
+public class BirdComponent : MonoBehaviour
+{
+    public SpriteRenderer sprite;
+    float PROGRESS_WIDTH = 1;
+    public GameObject progress;
+    public SpriteRenderer topProgress;
+    List<Sprite> spriteAtlases = new List<Sprite> { };
+    void Start()
+    {
+        UnitySingleton<TTEventDispatcher>.Instance.AddEventListener("UpdateSkin", OnUpdateSkin);
+        progress.SetActive(false);
+        PROGRESS_WIDTH = topProgress.size.x;
+        OnUpdateSkin(null);
+        animationing = true;
+    }
+
+    void OnDestroy()
+    {
+        UnitySingleton<TTEventDispatcher>.Instance.RemoveEventListener("UpdateSkin", OnUpdateSkin);
+    }
+
+    bool animationing = false;
+    int animIndex = 0;
+    float lastUpdateTime = 0f;
+    float eplasedTime = 0f;
+
+    void Update()
+    {
+        if (animationing)
+        {
+            eplasedTime += Time.deltaTime;
+            if (eplasedTime - lastUpdateTime > 0.1f)
+            {
+                lastUpdateTime = eplasedTime;
+                sprite.sprite = spriteAtlases[animIndex % spriteAtlases.Count];
+                animIndex++;
+            }
+        }
+    }
+
+    public void OnUpdateSkin(TTEvent e)
+    {
+        SpriteAtlas spriteAtlas = Resources.Load<SpriteAtlas>("SkinsUI");
+        sprite.sprite = spriteAtlas.GetSprite("skin_" + UnitySingleton<PlayerMan>.Instance.GetCurrentSkinId(ItemType.SKIN));
+        spriteAtlases.Clear();
+        spriteAtlases.Add(spriteAtlas.GetSprite("skin_" + UnitySingleton<PlayerMan>.Instance.GetCurrentSkinId(ItemType.SKIN)));
+        spriteAtlases.Add(spriteAtlas.GetSprite("skin_" + UnitySingleton<PlayerMan>.Instance.GetCurrentSkinId(ItemType.SKIN) + "_2"));
+    }
+
+    public void SwitchDead()
+    {
+        SpriteAtlas spriteAtlas = Resources.Load<SpriteAtlas>("SkinsUI");
+        animationing = false;
+        sprite.sprite = spriteAtlas.GetSprite("skin_" + UnitySingleton<PlayerMan>.Instance.GetCurrentSkinId(ItemType.SKIN) + "_d");
+        GetComponent<Rigidbody2D>().freezeRotation = false;
+    }
+
+    public void SwitchRevive()
+    {
+        animationing = true;
+        transform.rotation = Quaternion.identity;
+        GetComponent<Rigidbody2D>().freezeRotation = true;
+        progress.SetActive(false);
+    }
+
+    public void UpdateProgress(float progressValue)
+    {
+        if (progressValue > 0)
+        {
+            progress.SetActive(true);
+            var width = PROGRESS_WIDTH * progressValue;
+            topProgress.size = new Vector2(width, topProgress.size.y);
+            topProgress.gameObject.transform.localPosition = new Vector3(-(PROGRESS_WIDTH - width) * 0.5f, 0, 0);
+            return;
+        }
+        progress.SetActive(false);
+    }
+
+    public void PlayScaleAnim()
+    {
+        Transform trans = sprite.transform;
+        Vector3 oldScale = Vector3.one;
+        Sequence m_sequence = DOTween.Sequence();
+        m_sequence.Append(trans.DOScale(new Vector3(oldScale.x * 1.1f, oldScale.y * 0.9f, oldScale.z * 1), 0.05f).SetEase(Ease.OutElastic));
+        m_sequence.Append(trans.DOScale(new Vector3(oldScale.x * 0.95f, oldScale.y * 1.05f, oldScale.z * 1), 0.05f).SetEase(Ease.OutElastic));
+        m_sequence.Append(trans.DOScale(new Vector3(oldScale.x * 1f, oldScale.y * 1f, oldScale.z * 1), 0.05f).SetEase(Ease.OutElastic));
+    }
+}

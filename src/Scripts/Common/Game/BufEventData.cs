@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class BufEventData : ITTEventData
+{
+    public BufType bufType;
+}

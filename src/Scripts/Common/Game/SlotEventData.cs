@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class SlotEventData : ITTEventData
+{
+    public int slotId;
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class SlotInfo
+{
+    public int slotId;
+    public int skinId;
+}

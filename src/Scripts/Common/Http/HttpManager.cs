@@ -1,0 +1,35 @@
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.Networking;
+
+public class HttpManager : UnitySingleton<HttpManager> {
+	public HttpManager() {
+    }
+
+    private string httpGetUrl;
+    private System.Action<bool, string> httpGetAction;
+    public void DoGet(string url, System.Action<bool, string> action) {
+        httpGetUrl = url;
+        httpGetAction = action;
+        StartCoroutine(GetText());
+    }
+
+    IEnumerator GetText() {
+        UnityWebRequest www = UnityWebRequest.Get(httpGetUrl);
+        yield return www.SendWebRequest();
+
+        bool suc = true;
+        string text;
+        if (www.isNetworkError || www.isHttpError) {
+            suc = false;
+            text = www.error;
+        } else {
+            text = www.downloadHandler.text;
+        }
+
+        if(httpGetAction != null) {
+            httpGetAction(suc, text);
+        }
+    }
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class StorageManager : UnitySingleton<StorageManager> {
+	public StorageManager() {
+    }
+}
