@@ -26,7 +26,7 @@ public class Utils : UnitySingleton<Utils> {
         return GetTotalMillionSeconds(DateTime.Now);
     }
 
-    public string GetCommaNum(BigInteger num, bool shortStr) {
+    public string GetCommaNum(BigInteger num, bool shortStr = false) {
         string str = "";
         var numLength = 1000000;
         if (shortStr) {

@@ -76,7 +76,7 @@ public class NoticeComponent : MonoBehaviour
         UnitySingleton<DialogManager>.Instance.Close(gameObject);
     }
 
-    public static void CreateAndPopYes(string info, System.Action okAction)
+    public static void CreateAndPopYes(string info, System.Action okAction = null)
     {
         var go = Instantiate(Resources.Load<GameObject>("Prefabs/NoticeView"));
         var comp = go.GetComponent<NoticeComponent>();

@@ -27,7 +27,7 @@ public class DialogManager : UnitySingleton<DialogManager> {
         AttachScene(overLay);
     }
 
-    public void Popup(GameObject dlg, Dictionary<string, string> param) {
+    public void Popup(GameObject dlg, Dictionary<string, string> param = null) {
         if(!overLay) {
             CreateOverlay();
         }

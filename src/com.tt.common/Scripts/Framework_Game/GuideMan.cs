@@ -15,7 +15,7 @@ public class GuideMan : UnitySingleton<GuideMan>
         HideArrow();
     }
 
-	public void ShowGuide(Vector3 pos, bool onTop, bool onLeft, GameObject parent)
+	public void ShowGuide(Vector3 pos, bool onTop = false, bool onLeft = false, GameObject parent = null)
 	{
         if (parent != null)
 			GetArrow().transform.SetParent(parent.transform);

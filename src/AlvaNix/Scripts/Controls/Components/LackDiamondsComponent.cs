@@ -47,7 +47,7 @@ public class LackDiamondsComponent : MonoBehaviour
         UnitySingleton<AdsManager>.Instance.ShowInterstitial(AdsPlace.Merge);
     }
 
-    public static void CreateAndPop(System.Action action)
+    public static void CreateAndPop(System.Action action = null)
     {
         var prefab = Resources.Load<GameObject>("Prefabs/LackDiamondsView");
         var go = Object.Instantiate(prefab);

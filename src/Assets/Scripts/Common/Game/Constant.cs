@@ -35,6 +35,7 @@ public class Constant
     public const int WatchAdsCoinsMulti = 300;
     public const int WatchAdsClaimMulti = 10;
     public const int PassRewardDiamonds = 3;
+    public const int LevelFinishReward = PassRewardDiamonds;
 
     public const int DefaultUserDiamonds = 50;
     public const int ItemCostDiamonds = 20; //各种道具的使用费用

@@ -816,7 +816,7 @@ public class MergeMan : UnitySingleton<MergeMan> {
     /// <summary>
     /// 返回购买的slot，1表示第一个slot
     /// </summary>
-    public int PurchaseSkin(int skinId, bool isInStore, bool withoutNoti) {
+    public int PurchaseSkin(int skinId, bool isInStore = false, bool withoutNoti = false) {
         var skinCfg = GetSkinConfig(skinId);
         var skinData = GetSkinData(skinId);
 

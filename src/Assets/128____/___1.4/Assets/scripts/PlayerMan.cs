@@ -84,7 +84,7 @@ public class PlayerMan : UnitySingleton<PlayerMan>
         FlushToStorage();
     }
 
-    public void AddDiamonds(int diamonds, string reason, string buyItemName, int buyItemCount)
+    public void AddDiamonds(int diamonds, string reason, string buyItemName = "", int buyItemCount = 0)
     {
         if (diamonds > 0)
         {
@@ -172,7 +172,7 @@ public class PlayerMan : UnitySingleton<PlayerMan>
         return player.currentSkinMap[itemType];
     }
 
-    public void SetCurrentSkinId(int id, ItemType itemType, bool notify)
+    public void SetCurrentSkinId(int id, ItemType itemType, bool notify = true)
     {
         if (id == player.currentSkinMap[itemType])
         {

@@ -133,7 +133,7 @@ public class PopupMan : UnitySingleton<PopupMan>
     }
 
 
-    public bool TryShowPassPopup(Action<bool> callback)
+    public bool TryShowPassPopup(Action<bool> callback = null)
     {
         if (CheckAndShowBox())
         {

@@ -138,7 +138,7 @@ public class StoreMan : UnitySingleton<StoreMan>, IAdListener
         });
     }
 
-    public void PopupRewardItemDlg(ItemConfig itemCfg, string rewardName, Action callback)
+    public void PopupRewardItemDlg(ItemConfig itemCfg, string rewardName, Action callback = null)
     {
         BigInteger multiCount = itemCfg.count;
         string str = "+" + Utils.Instance.GetCommaNum(multiCount, false);

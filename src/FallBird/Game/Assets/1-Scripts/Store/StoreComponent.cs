@@ -122,7 +122,7 @@ public class StoreComponent : MonoBehaviour
             var skinCfgs = eggConfigs.GetRange(PageSkinCount * i, PageSkinCount);
             pageView.GetComponent<SkinPageComponent>().InitWith(skinCfgs);
             pageView.transform.SetParent(eggSkinPageContent.transform);
-            pageView.GetComponent<RectTransform>().anchoredPosition = new Vector2(i - 0.5f * (pageCount - 1), 0);
+            pageView.GetComponent<RectTransform>().anchoredPosition = new Vector2((i - 0.5f * (pageCount - 1)) * 700f, 0);
             pageView.transform.localScale = Vector3.one;
             eggSkinPageViews.Add(pageView);
         }
@@ -140,7 +140,7 @@ public class StoreComponent : MonoBehaviour
             var skinCfgs = wallConfigs.GetRange(PageSkinCount* i, PageSkinCount);
             pageView.GetComponent<SkinPageComponent>().InitWith(skinCfgs);
             pageView.transform.SetParent(wallSkinPageContent.transform);
-            pageView.GetComponent<RectTransform>().anchoredPosition = new Vector2(i - 0.5f * (pageCount - 1), 0);
+            pageView.GetComponent<RectTransform>().anchoredPosition = new Vector2((i - 0.5f * (pageCount - 1)) * 700f, 0);
             pageView.transform.localScale = Vector3.one;
             wallSkinPageViews.Add(pageView);
         }

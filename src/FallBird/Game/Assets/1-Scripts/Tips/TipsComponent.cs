@@ -27,7 +27,7 @@ public class TipsComponent : MonoBehaviour
         this.transform.SetAsLastSibling();
     }
 
-    public static void CreateAndPop(string tips, Action action)
+    public static void CreateAndPop(string tips, Action action = null)
     {
         var tipsComponent = Instantiate(Resources.Load<GameObject>("Prefabs/TipsView")).GetComponent<TipsComponent>();
         tipsComponent.InitWith(tips);

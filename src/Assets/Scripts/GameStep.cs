@@ -1,0 +1,8 @@
+public enum GameStep
+{
+    PreStart,
+    TapToStart,
+    Start,
+    Revive,
+    End,
+}

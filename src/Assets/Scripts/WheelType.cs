@@ -1,0 +1,7 @@
+public enum WheelType
+{
+    NORMAL,
+    MERGE,
+    BOX,
+    DAILY_BONUS,
+}

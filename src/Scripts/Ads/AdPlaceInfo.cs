@@ -1,0 +1,5 @@
+public class AdPlaceInfo
+{
+    public int interval;
+    public long lastShowTime;
+}

@@ -1,0 +1,6 @@
+// onInterstitialAdFinished 的 JSON
+[System.Serializable]
+public class InterstitialReturnInfo
+{
+    public string channelName;
+}

@@ -1,0 +1,6 @@
+// onVideoAdFinished 的 JSON
+[System.Serializable]
+public class VideoReturnInfo
+{
+    public bool isSkipped;
+}

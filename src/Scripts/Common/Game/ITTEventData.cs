@@ -1,0 +1,4 @@
+// 事件附带的数据（CoinsUpdate、DiamondsUpdate、SlotEventData、BufEventData、FlyerDangerInfo）
+public interface ITTEventData
+{
+}

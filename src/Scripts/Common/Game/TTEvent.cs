@@ -1,0 +1,9 @@
+public class TTEvent
+{
+    public ITTEventData data;
+
+    public TTEvent(ITTEventData data)
+    {
+        this.data = data;
+    }
+}
