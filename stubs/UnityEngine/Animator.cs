@@ -7,12 +7,22 @@ namespace UnityEngine
     {
         public float speed = 1f;
 
+        // the stand-in's clip: an animation event sent to the object when the clip that starts on enable ends
+        public string endEvent;
+        public float length = 1f;
+
         // last state given to Play, and the parameters as set (tests read them)
         public string currentState;
         public readonly List<string> triggers = new List<string>();
         public readonly Dictionary<string, bool> bools = new Dictionary<string, bool>();
         public readonly Dictionary<string, int> integers = new Dictionary<string, int>();
         public readonly Dictionary<string, float> floats = new Dictionary<string, float>();
+
+        void OnEnable()
+        {
+            if (!string.IsNullOrEmpty(endEvent))
+                Engine.After(length, () => { if (isActiveAndEnabled) gameObject.SendMessage(endEvent); }, this);
+        }
 
         public void Play(string stateName) { Play(stateName, -1, 0f); }
         public void Play(string stateName, int layer) { Play(stateName, layer, 0f); }

@@ -107,10 +107,13 @@ namespace UnityEngine
                 if (b.isActiveAndEnabled) Send(b, message, args);
         }
 
-        /// <summary>Destroys every object, kept ones too, and clears timers and coroutines (for tests).</summary>
+        /// <summary>Throws every object away, kept ones too, without their OnDestroy, and clears timers, coroutines and tweens (for tests).</summary>
         public static void Reset()
         {
-            foreach (GameObject go in roots.ToArray()) DestroyNow(go);
+            foreach (GameObject go in AllLive()) {
+                go.destroyed = true;
+                foreach (Component c in go.components) c.destroyed = true;
+            }
             roots.Clear();
             destroyQueue.Clear();
             timers.Clear();

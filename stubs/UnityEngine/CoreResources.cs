@@ -208,6 +208,14 @@ namespace UnityEngine
                 }
                 return list;
             }
+            if (token is JObject obj && type.IsClass && type != typeof(string)) {
+                object item = Activator.CreateInstance(type, true);
+                foreach (var p in obj.Properties()) {
+                    FieldInfo f = type.GetField(p.Name);
+                    f.SetValue(item, Resolve(p.Value, f.FieldType, root));
+                }
+                return item;
+            }
             return ToValue(token, type);
         }
 

@@ -45,6 +45,8 @@ public class WheelComponent : MonoBehaviour
         startWheelCallback = s;
         closeCallback = c;
         switch (w) {
+            case WheelType.BOX:
+            case WheelType.DAILY_BONUS:
             case WheelType.NORMAL:
                 {
                     wheelList = UnitySingleton<ConfigMan>.Instance.wheelConfigList;
