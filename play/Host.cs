@@ -94,6 +94,11 @@ public static class Host
     /// <summary>A button: calls the public method on the nth active object of the type.</summary>
     public static void Click(string target, int n = 0)
     {
+        Button button = Actives(typeof(Button)).Cast<Button>().FirstOrDefault(b => b.click == target);
+        if (button != null && !button.interactable) {
+            Console.WriteLine("(the button is not interactable)");
+            return;
+        }
         string[] parts = target.Split('.');
         Type type = Prefabs.FindType(parts[0]);
         object component = Actives(type).ElementAt(n);

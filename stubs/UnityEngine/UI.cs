@@ -67,6 +67,9 @@ namespace UnityEngine.UI
         public class ButtonClickedEvent : UnityEvent { }
 
         public ButtonClickedEvent onClick = new ButtonClickedEvent();
+
+        // the editor's wiring of this button, "Type.Method", written in the prefab file (the host's click goes through it)
+        public string click;
     }
 
     public class ScrollRect : UIBehaviour

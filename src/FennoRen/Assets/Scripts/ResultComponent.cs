@@ -166,7 +166,7 @@ public class ResultComponent : MonoBehaviour
                 UnitySingleton<AudioPlayer>.Instance.VibrateLong();
                 rewardText.GetComponent<NumberAnimation>().PlayNumAnim(Constant.LevelFinishReward, Constant.LevelFinishReward * multi, () =>
                 {
-                    ShowClaimAnim(27, CloseAndEnterNext);
+                    ShowClaimAnim(Constant.LevelFinishReward * multi, CloseAndEnterNext);
                 });
             }
             else
