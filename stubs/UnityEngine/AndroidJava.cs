@@ -11,7 +11,7 @@ namespace UnityEngine
         public AndroidJavaException(string message) : base(message) { }
     }
 
-    public class AndroidJavaClass : IDisposable
+    public class AndroidJavaClass
     {
         readonly Type type;
 
@@ -49,7 +49,5 @@ namespace UnityEngine
                 throw;
             }
         }
-
-        public void Dispose() { }
     }
 }

@@ -1,42 +1,10 @@
-// Stand-in for UnityEngine (Unity engine): Canvas, CanvasGroup, Camera, RectTransformUtility
+// Stand-in for UnityEngine (Unity engine): Camera, RectTransformUtility
 namespace UnityEngine
 {
-    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
-
-    public class Canvas : Behaviour
-    {
-        public RenderMode renderMode = RenderMode.ScreenSpaceOverlay;
-        public int sortingOrder;
-        public bool overrideSorting;
-    }
-
-    public class CanvasGroup : Behaviour
-    {
-        float m_Alpha = 1f;
-
-        public float alpha { get { return m_Alpha; } set { m_Alpha = Mathf.Clamp01(value); } }
-        public bool interactable = true;
-        public bool blocksRaycasts = true;
-    }
-
     public class Camera : Behaviour
     {
-        public bool orthographic = true;
-        public float orthographicSize = 5f;
-        public Color backgroundColor = Color.black;
-
-        // the first active camera tagged MainCamera
-        public static Camera main {
-            get {
-                foreach (Camera c in FindObjectsOfType<Camera>())
-                    if (c.isActiveAndEnabled && c.CompareTag("MainCamera")) return c;
-                return null;
-            }
-        }
-
         // The stand-in takes world coordinates to be screen coordinates.
         public Vector3 WorldToScreenPoint(Vector3 position) { return position; }
-        public Vector3 ScreenToWorldPoint(Vector3 position) { return position; }
     }
 
     public static class RectTransformUtility

@@ -10,7 +10,7 @@ namespace UnityEngine
 {
     public static class Engine
     {
-        internal class Timer { public float at; public Action action; public Object owner; public string method; }
+        internal class Timer { public float at; public Action action; public Object owner; }
 
         internal static readonly List<GameObject> roots = new List<GameObject>();
         internal static readonly List<Object> destroyQueue = new List<Object>();
@@ -28,9 +28,9 @@ namespace UnityEngine
 
         public static void Later(Action action) { later.Add(action); }
 
-        internal static void After(float seconds, Action action, Object owner = null, string method = null)
+        internal static void After(float seconds, Action action, Object owner = null)
         {
-            timers.Add(new Timer { at = Time.time + seconds, action = action, owner = owner, method = method });
+            timers.Add(new Timer { at = Time.time + seconds, action = action, owner = owner });
         }
 
         public static IEnumerable<GameObject> AllLive()
@@ -210,42 +210,20 @@ namespace UnityEngine
         public static float deltaTime = 1f / 30f;
         public static float time;
         public static int frameCount;
-        public static float timeScale = 1f;
-        public static float unscaledDeltaTime { get { return deltaTime; } }
-        public static float realtimeSinceStartup { get { return time; } }
     }
 
-    public class YieldInstruction { }
-
-    public class WaitForSeconds : YieldInstruction
+    public class WaitForSeconds
     {
         internal readonly float seconds;
         public WaitForSeconds(float seconds) { this.seconds = seconds; }
     }
 
-    public class WaitForEndOfFrame : YieldInstruction { }
-
-    public abstract class CustomYieldInstruction : IEnumerator
-    {
-        public abstract bool keepWaiting { get; }
-        public object Current { get { return null; } }
-        public bool MoveNext() { return keepWaiting; }
-        public void Reset() { }
-    }
-
-    public class WaitUntil : CustomYieldInstruction
-    {
-        private readonly Func<bool> predicate;
-        public WaitUntil(Func<bool> predicate) { this.predicate = predicate; }
-        public override bool keepWaiting { get { return !predicate(); } }
-    }
-
-    public class AsyncOperation : YieldInstruction
+    public class AsyncOperation
     {
         public bool isDone { get; protected internal set; }
     }
 
-    public class Coroutine : YieldInstruction
+    public class Coroutine
     {
         internal readonly MonoBehaviour owner;
         private readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
@@ -259,8 +237,6 @@ namespace UnityEngine
             this.owner = owner;
             stack.Push(routine);
         }
-
-        internal IEnumerator Root { get { return stack.LastOrDefault(); } }
 
         internal void Step()
         {

@@ -24,13 +24,9 @@ namespace UnityEngine
         private static JObject Data { get { return data ?? (data = new JObject()); } }
 
         public static int GetInt(string key, int defaultValue = 0) { return Data[key] == null ? defaultValue : (int)Data[key]; }
-        public static float GetFloat(string key, float defaultValue = 0f) { return Data[key] == null ? defaultValue : (float)Data[key]; }
         public static string GetString(string key, string defaultValue = "") { return Data[key] == null ? defaultValue : (string)Data[key]; }
-        public static bool HasKey(string key) { return Data[key] != null; }
         public static void SetInt(string key, int value) { Set(key, value); }
-        public static void SetFloat(string key, float value) { Set(key, value); }
         public static void SetString(string key, string value) { Set(key, value); }
-        public static void DeleteKey(string key) { Data.Remove(key); Save(); }
 
         private static void Set(string key, JToken value)
         {
@@ -44,9 +40,9 @@ namespace UnityEngine
         }
     }
 
-    public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
+    public enum TouchPhase { Began, Moved, Ended }
 
-    public enum KeyCode { None = 0, Escape = 27, Space = 32 }
+    public enum KeyCode { Escape = 27 }
 
     public struct Touch
     {

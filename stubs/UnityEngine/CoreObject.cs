@@ -8,7 +8,7 @@ using System.Reflection;
 
 namespace UnityEngine
 {
-    public enum HideFlags { None = 0, HideInHierarchy = 1, DontSave = 52, HideAndDontSave = 61 }
+    public enum HideFlags { HideAndDontSave = 61 }
 
     public class Object
     {
@@ -38,8 +38,6 @@ namespace UnityEngine
             else Engine.destroyQueue.Add(obj);
         }
 
-        public static void DestroyImmediate(Object obj) { Engine.DestroyNow(obj); }
-
         public static void DontDestroyOnLoad(Object target)
         {
             GameObject go = target as GameObject ?? (target as Component)?.gameObject;
@@ -47,7 +45,6 @@ namespace UnityEngine
         }
 
         public static T Instantiate<T>(T original) where T : Object { return Instantiate(original, null, false); }
-        public static T Instantiate<T>(T original, Transform parent) where T : Object { return Instantiate(original, parent, false); }
 
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
         {
@@ -171,15 +168,6 @@ namespace UnityEngine
             foreach (Transform child in go.transform) Collect(child.gameObject, list, includeInactive);
         }
 
-        public T GetComponentInParent<T>()
-        {
-            for (Transform t = transform; t != null; t = t.parent) {
-                T c = t.gameObject.GetComponent<T>();
-                if (c != null) return c;
-            }
-            return default(T);
-        }
-
         public static GameObject Find(string name)
         {
             string[] parts = name.Split(new[] { '/' }, 2);
@@ -191,10 +179,6 @@ namespace UnityEngine
                 }
             return null;
         }
-
-        public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
-        public static GameObject FindGameObjectWithTag(string tag) { return Engine.AllLive().FirstOrDefault(go => go.activeInHierarchy && go.tag == tag); }
-        public static GameObject[] FindGameObjectsWithTag(string tag) { return Engine.AllLive().Where(go => go.activeInHierarchy && go.tag == tag).ToArray(); }
 
         public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
         {
@@ -213,16 +197,10 @@ namespace UnityEngine
 
         public GameObject gameObject { get { return go; } }
         public Transform transform { get { return go.transform; } }
-        public string tag { get { return go.tag; } set { go.tag = value; } }
         public override string name { get { return go.name; } set { go.name = value; } }
 
-        public Component GetComponent(Type type) { return go.GetComponent(type); }
         public T GetComponent<T>() { return go.GetComponent<T>(); }
         public T[] GetComponents<T>() { return go.GetComponents<T>(); }
-        public T GetComponentInChildren<T>(bool includeInactive = false) { return go.GetComponentInChildren<T>(includeInactive); }
-        public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return go.GetComponentsInChildren<T>(includeInactive); }
-        public T GetComponentInParent<T>() { return go.GetComponentInParent<T>(); }
-        public bool CompareTag(string t) { return go.tag == t; }
         public void SendMessage(string methodName, object value = null) { go.SendMessage(methodName, value); }
     }
 
@@ -253,19 +231,5 @@ namespace UnityEngine
             co.Step();
             return co;
         }
-
-        public void StopCoroutine(Coroutine routine) { if (routine != null) routine.done = true; }
-        public void StopCoroutine(IEnumerator routine) { foreach (Coroutine co in Engine.coroutines) if (co.Root == routine) co.done = true; }
-        public void StopAllCoroutines() { foreach (Coroutine co in Engine.coroutines) if (co.owner == this) co.done = true; }
-
-        public void Invoke(string methodName, float time)
-        {
-            Engine.After(time, () => { if (this != null) Engine.Send(this, methodName); }, this, methodName);
-        }
-
-        public void CancelInvoke() { Engine.timers.RemoveAll(t => t.owner == this); }
-        public void CancelInvoke(string methodName) { Engine.timers.RemoveAll(t => t.owner == this && t.method == methodName); }
-        public bool IsInvoking(string methodName) { return Engine.timers.Any(t => t.owner == this && t.method == methodName); }
-        public static void print(object message) { Debug.Log(message); }
     }
 }

@@ -7,25 +7,19 @@ using System.Threading.Tasks;
 
 namespace UnityEngine.Networking
 {
-    public class DownloadHandler : IDisposable
+    public class DownloadHandler
     {
         public string text { get; internal set; }
-        public byte[] data { get; internal set; }
-        public bool isDone { get; internal set; }
-
-        public void Dispose() { }
     }
 
     public class UnityWebRequestAsyncOperation : AsyncOperation
     {
-        public UnityWebRequest webRequest { get; internal set; }
-
         internal void Finish() { isDone = true; }
     }
 
-    public class UnityWebRequest : IDisposable
+    public class UnityWebRequest
     {
-        public enum Result { InProgress, Success, ConnectionError, ProtocolError, DataProcessingError }
+        public enum Result { InProgress, Success, ConnectionError, ProtocolError }
 
         public const string kHttpVerbGET = "GET";
 
@@ -36,12 +30,9 @@ namespace UnityEngine.Networking
         public int timeout;
         public DownloadHandler downloadHandler = new DownloadHandler();
 
-        volatile bool done;
         UnityWebRequestAsyncOperation operation;
         CancellationTokenSource cancel;
 
-        public UnityWebRequest() { }
-        public UnityWebRequest(string url) { this.url = url; }
         public UnityWebRequest(string url, string method) { this.url = url; this.method = method; }
 
         public static UnityWebRequest Get(string uri) { return new UnityWebRequest(uri, kHttpVerbGET); }
@@ -49,7 +40,6 @@ namespace UnityEngine.Networking
         public Result result { get; private set; } = Result.InProgress;
         public string error { get; private set; }
         public long responseCode { get; private set; }
-        public bool isDone { get { return done; } }
         public bool isNetworkError { get { return result == Result.ConnectionError; } }
         public bool isHttpError { get { return result == Result.ProtocolError; } }
 
@@ -57,7 +47,7 @@ namespace UnityEngine.Networking
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
             if (operation != null) throw new InvalidOperationException("UnityWebRequest has already been sent");
-            operation = new UnityWebRequestAsyncOperation { webRequest = this };
+            operation = new UnityWebRequestAsyncOperation();
             cancel = new CancellationTokenSource();
             if (timeout > 0) cancel.CancelAfter(TimeSpan.FromSeconds(timeout));
             Task.Run(() => Run(cancel.Token));
@@ -71,9 +61,7 @@ namespace UnityEngine.Networking
                 using (HttpResponseMessage response = await client.SendAsync(request, token).ConfigureAwait(false)) {
                     byte[] bytes = await response.Content.ReadAsByteArrayAsync(token).ConfigureAwait(false);
                     responseCode = (long)response.StatusCode;
-                    downloadHandler.data = bytes;
                     downloadHandler.text = System.Text.Encoding.UTF8.GetString(bytes);
-                    downloadHandler.isDone = true;
                     if (response.IsSuccessStatusCode) {
                         result = Result.Success;
                     } else {
@@ -83,27 +71,13 @@ namespace UnityEngine.Networking
                 }
             } catch (OperationCanceledException) {
                 result = Result.ConnectionError;
-                error = aborted ? "Request aborted" : "Request timeout";
+                error = "Request timeout";
             } catch (Exception e) {
                 result = Result.ConnectionError;
                 error = e is HttpRequestException h && h.InnerException != null ? h.InnerException.Message : e.Message;
             }
             Thread.MemoryBarrier();
-            done = true;
             operation.Finish();
-        }
-
-        volatile bool aborted;
-
-        public void Abort()
-        {
-            aborted = true;
-            cancel?.Cancel();
-        }
-
-        public void Dispose()
-        {
-            if (!done) Abort();
         }
     }
 }

@@ -3,9 +3,7 @@ namespace UnityEngine.Tilemaps
 {
     public class Tilemap : Behaviour
     {
-        public int refreshCount;
-
-        // tiles redraw their art in Unity; the stand-in only counts the calls
-        public void RefreshAllTiles() { refreshCount++; }
+        // tiles redraw their art in Unity; the stand-in has none
+        public void RefreshAllTiles() { }
     }
 }

@@ -1,14 +1,5 @@
-// Stand-in for UnityEngine.UI (Unity UI): Graphic, MaskableGraphic, Text, Image, Selectable, Button, ScrollRect
-using UnityEngine.Events;
+// Stand-in for UnityEngine.UI (Unity UI): Graphic, Text, Image, Selectable, Button, ScrollRect
 using UnityEngine.EventSystems;
-
-namespace UnityEngine
-{
-    public enum TextAnchor
-    {
-        UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight
-    }
-}
 
 namespace UnityEngine.UI
 {
@@ -16,40 +7,29 @@ namespace UnityEngine.UI
     {
         public Color color = Color.white;
         public Material material;
-        public bool raycastTarget = true;
 
         public RectTransform rectTransform { get { return transform as RectTransform; } }
-
-        public virtual void SetNativeSize() { }
     }
 
-    public class MaskableGraphic : Graphic
-    {
-        public bool maskable = true;
-    }
-
-    public class Text : MaskableGraphic
+    public class Text : Graphic
     {
         string m_Text = "";
 
         public string text { get { return m_Text; } set { m_Text = value ?? ""; } }
-        public int fontSize = 14;
-        public TextAnchor alignment = TextAnchor.UpperLeft;
     }
 
-    public class Image : MaskableGraphic
+    public class Image : Graphic
     {
-        public enum Type { Simple, Sliced, Tiled, Filled }
+        public enum Type { Simple, Sliced }
 
         float m_FillAmount = 1f;
 
         public Sprite sprite;
         public Type type = Type.Simple;
-        public bool preserveAspect;
         public float fillAmount { get { return m_FillAmount; } set { m_FillAmount = Mathf.Clamp01(value); } }
 
         // size of the sprite's art; a blank placeholder sprite (no art) leaves the size as it is
-        public override void SetNativeSize()
+        public void SetNativeSize()
         {
             if (sprite == null || rectTransform == null) return;
             Rect r = sprite.rect;
@@ -64,10 +44,6 @@ namespace UnityEngine.UI
 
     public class Button : Selectable
     {
-        public class ButtonClickedEvent : UnityEvent { }
-
-        public ButtonClickedEvent onClick = new ButtonClickedEvent();
-
         // the editor's wiring of this button, "Type.Method", written in the prefab file (the host's click goes through it)
         public string click;
     }
@@ -76,10 +52,6 @@ namespace UnityEngine.UI
     {
         public RectTransform content;
         public bool horizontal = true;
-        public bool vertical = true;
-        public Vector2 velocity;
-
-        public void StopMovement() { velocity = Vector2.zero; }
 
         RectTransform View { get { return transform as RectTransform; } }
 
@@ -90,16 +62,6 @@ namespace UnityEngine.UI
         public float horizontalNormalizedPosition {
             get { return GetNormalized(0); }
             set { SetNormalized(value, 0); }
-        }
-
-        public float verticalNormalizedPosition {
-            get { return GetNormalized(1); }
-            set { SetNormalized(value, 1); }
-        }
-
-        public Vector2 normalizedPosition {
-            get { return new Vector2(horizontalNormalizedPosition, verticalNormalizedPosition); }
-            set { horizontalNormalizedPosition = value.x; verticalNormalizedPosition = value.y; }
         }
 
         float GetNormalized(int axis)
