@@ -1,4 +1,4 @@
-// Stand-in for DOTween (Demigiant, namespace DG.Tweening): the shortcut tweens the game calls on Transform, Text and Image.
+// Stand-in for DOTween (Demigiant, namespace DG.Tweening): the shortcut tweens the game calls on Transform and Graphic (Text, Image).
 using System;
 using UnityEngine;
 using UnityEngine.UI;
@@ -47,24 +47,12 @@ namespace DG.Tweening
         {
             return To(target, duration, () => {
                 Quaternion from = target.rotation;
-                Quaternion to = Euler(endValue);
+                Quaternion to = Quaternion.Euler(endValue);
                 return k => target.rotation = Nlerp(from, to, k);
             });
         }
 
-        public static Tweener DOFade(this Text target, float endValue, float duration)
-        {
-            return To(target, duration, () => {
-                float from = target.color.a;
-                return k => {
-                    Color c = target.color;
-                    c.a = from + (endValue - from) * k;
-                    target.color = c;
-                };
-            });
-        }
-
-        public static Tweener DOFade(this Image target, float endValue, float duration)
+        public static Tweener DOFade(this Graphic target, float endValue, float duration)
         {
             return To(target, duration, () => {
                 float from = target.color.a;
@@ -83,17 +71,7 @@ namespace DG.Tweening
 
         private static Vector3 Lerp(Vector3 a, Vector3 b, float k)
         {
-            return new Vector3(a.x + (b.x - a.x) * k, a.y + (b.y - a.y) * k, a.z + (b.z - a.z) * k);
-        }
-
-        // Unity's Euler order: z, then x, then y (degrees)
-        private static Quaternion Euler(Vector3 e)
-        {
-            double hx = e.x * Math.PI / 360, hy = e.y * Math.PI / 360, hz = e.z * Math.PI / 360;
-            double cx = Math.Cos(hx), sx = Math.Sin(hx), cy = Math.Cos(hy), sy = Math.Sin(hy);
-            double cz = Math.Cos(hz), sz = Math.Sin(hz);
-            return new Quaternion((float)(cy * sx * cz + sy * cx * sz), (float)(sy * cx * cz - cy * sx * sz),
-                (float)(cy * cx * sz - sy * sx * cz), (float)(cy * cx * cz + sy * sx * sz));
+            return a + (b - a) * k;
         }
 
         // the shorter way between two rotations
