@@ -29,7 +29,7 @@ namespace UnityEngine
                 string file = Prefabs.FindFile(path);
                 result = file == null ? null : new TextAsset { name = Path.GetFileName(path), text = File.ReadAllText(file) };
             } else if (type == typeof(GameObject)) {
-                result = Prefabs.FindFile(path) == null ? null : Prefabs.Build(Prefabs.Read(path), true);
+                result = Prefabs.FindFile(path) == null ? null : Prefabs.Build(Prefabs.Read(path));
             } else {
                 result = (Object)Activator.CreateInstance(type, true);
                 result.name = Path.GetFileName(path);
@@ -78,7 +78,7 @@ namespace UnityEngine
         public static void BuildScene(string file)
         {
             var scene = new JObject { ["name"] = "scene", ["children"] = JObject.Parse(File.ReadAllText(file))["roots"] };
-            GameObject copy = Copy(Build(scene, true));
+            GameObject copy = Copy(Build(scene));
             foreach (Transform root in copy.transform.children.ToArray()) {
                 root.parentTransform = null;
                 Engine.roots.Add(root.gameObject);
@@ -90,7 +90,7 @@ namespace UnityEngine
             Engine.DestroyNow(copy);
         }
 
-        internal static GameObject Build(JObject data, bool asset)
+        internal static GameObject Build(JObject data)
         {
             var fills = new List<Action>();
             GameObject root = null;
@@ -100,7 +100,7 @@ namespace UnityEngine
 
             GameObject BuildNode(JObject node, Transform parent, List<Action> later)
             {
-                var go = new GameObject((string)node["name"] ?? "GameObject", asset);
+                var go = new GameObject((string)node["name"] ?? "GameObject", true);
                 if (parent != null) go.transform.SetParent(parent, false);
                 go.tag = (string)node["tag"] ?? go.tag;
                 go.selfActive = (bool?)node["active"] ?? true;
