@@ -170,6 +170,15 @@ public class LevelPopupTests
         Assert.Equal(1, Run.Player.currentSkinMap[ItemType.EGG_SKIN]);
         Run.Do("click StoreComponent.WatchAdsGetDiamondsClicked", "wait 2", "click GetItemComponent.OkClicked");
         Assert.Equal(50, Run.Player.diamonds);
+
+        // a bird bought in the store is owned beside the birds unlocked by merging, and chosen
+        UnitySingleton<PlayerMan>.Instance.AddDiamonds(100, "test");
+        Run.Do("click StoreComponent.BirdTabClicked", "swipe 0 0", "click StoreComponent.DiamondGetSkinClicked", "wait 4", "click GetItemComponent.OkClicked");
+        Assert.Equal(50, Run.Player.diamonds);
+        int bird = Run.Player.currentSkinMap[ItemType.SKIN];
+        Assert.NotEqual(1, bird);
+        Assert.True(UnitySingleton<PlayerMan>.Instance.HasSkin(bird, ItemType.SKIN));
+        Assert.Equal(2, Count("spSkin: owned"));
     }
 
     [Fact]

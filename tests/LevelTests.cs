@@ -56,6 +56,10 @@ public class LevelTests
         Run.Do("click PauseComponent.ResumeClicked", "tap");
         Assert.Contains("dialogs: \n", Run.Screen.Replace("\r", ""));
         Assert.Equal(1, Count<EggComponent>());
+        Run.Do("pause"); // the app goes to the background mid-level
+        Assert.Contains("dialogs: PauseView", Run.Screen);
+        Run.Do("resume", "click PauseComponent.ResumeClicked", "tap");
+        Assert.Equal(2, Count<EggComponent>());
         Run.Do("click GameView.OnPauseClicked", "click PauseComponent.RestartClicked");
         GameView again = Object.FindObjectOfType<GameView>();
         Assert.NotSame(view, again);
@@ -86,7 +90,9 @@ public class LevelTests
     public void ALossRevivesForAnAdRestartsShowsTheDeadSpotsPaysDiamondsAndSkips()
     {
         GameView view = Play(2);
-        Run.Do("click GameView.OnTapToStart", "wait 2", "contact Danger", "wait 1", "click ResultComponent.ContinueClicked", "wait 1");
+        Run.Do("click GameView.OnTapToStart", "wait 2", "contact Danger", "wait 1", "skipad", "click ResultComponent.ContinueClicked", "wait 1");
+        Assert.Contains("ResultView", Run.Screen); // a skipped video does not revive, but Continue may be tried again
+        Run.Do("click ResultComponent.ContinueClicked", "wait 1");
         Assert.DoesNotContain("ResultView", Run.Screen);
         Assert.Equal(new Vector3(16.5f, 5.5f, 0), Bird(view).transform.position);
         Run.Do("click GameView.OnTapToStart", "wait 1", "contact Snake", "wait 1");

@@ -45,22 +45,28 @@ public class StartTests
         return Run.Screen.Split('\n')[2];
     }
 
-    [Fact]
-    public void ServerConfigFromThisMachineSetsAdIntervalAndPopCount()
+    // serves one answer on this machine; returns its url
+    private static string Serve(HttpListener listener, string answer)
     {
-        var listener = new HttpListener();
         int port = 18000 + new System.Random().Next(2000);
         listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
         listener.Start();
         Task.Run(() => {
             HttpListenerContext ctx = listener.GetContext();
-            byte[] body = System.Text.Encoding.UTF8.GetBytes("{\"mergeInterval\":30,\"maxPopCount\":7}");
+            byte[] body = System.Text.Encoding.UTF8.GetBytes(answer);
             ctx.Response.OutputStream.Write(body, 0, body.Length);
             ctx.Response.Close();
         });
+        return "http://127.0.0.1:" + port + "/cfg";
+    }
+
+    [Fact]
+    public void ServerConfigFromThisMachineSetsAdIntervalAndPopCount()
+    {
+        var listener = new HttpListener();
         string old = Constant.ConfigUrl;
         try {
-            Constant.ConfigUrl = "http://127.0.0.1:" + port + "/cfg";
+            Constant.ConfigUrl = Serve(listener, "{\"mergeInterval\":30,\"maxPopCount\":7}");
             Run.Start();
             for (int i = 0; i < 100 && Constant.MaxPopCount != 7; i++) {
                 System.Threading.Thread.Sleep(20);
@@ -76,19 +82,27 @@ public class StartTests
     }
 
     [Fact]
-    public void AFailingConfigUrlLeavesTheDefaults()
+    public void AFailingConfigUrlOrAPageThatIsNotJsonLeavesTheDefaults()
     {
         string old = Constant.ConfigUrl;
         int pop = Constant.MaxPopCount;
-        Constant.ConfigUrl = "http://127.0.0.1:1/none";
+        var listener = new HttpListener();
         try {
-            Run.Start();
-            Engine.Advance(1);
-            Assert.Equal(pop, Constant.MaxPopCount);
-            var places = (System.Collections.IDictionary)Run.Field(UnitySingleton<AdsManager>.Instance, "adPlaceMap");
-            foreach (AdPlaceInfo info in places.Values) Assert.Equal(120000, info.interval);
+            foreach (string url in new[] { "http://127.0.0.1:1/none", Serve(listener, "<html>x</html>") }) {
+                Constant.ConfigUrl = url;
+                Run.Start();
+                for (int i = 0; i < 50; i++) {
+                    System.Threading.Thread.Sleep(20);
+                    Engine.Frame(0.03f);
+                }
+                Assert.Contains("== GameScene", Run.Screen);
+                Assert.Equal(pop, Constant.MaxPopCount);
+                var places = (System.Collections.IDictionary)Run.Field(UnitySingleton<AdsManager>.Instance, "adPlaceMap");
+                foreach (AdPlaceInfo info in places.Values) Assert.Equal(120000, info.interval);
+            }
         } finally {
             Constant.ConfigUrl = old;
+            listener.Stop();
         }
     }
 

@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine (Unity engine): the player loop. The host calls Engine.Frame/Advance; each frame runs
 // Start, Update, coroutines, Tick (tweens, SDK answers), LateUpdate, then destroys what was destroyed during it.
+// An exception in a script's message or coroutine is written to standard error and the frame goes on, as in Unity.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -140,7 +141,7 @@ namespace UnityEngine
                 object result = m.Invoke(target, args);
                 if (result is IEnumerator routine && target is MonoBehaviour mb) mb.StartCoroutine(routine);
             } catch (TargetInvocationException e) {
-                System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw();
+                Console.Error.WriteLine(e.InnerException);
             }
             return true;
         }
@@ -252,7 +253,14 @@ namespace UnityEngine
             waitingFor = null;
             while (stack.Count > 0) {
                 IEnumerator top = stack.Peek();
-                if (!top.MoveNext()) {
+                bool more;
+                try {
+                    more = top.MoveNext();
+                } catch (Exception e) {
+                    Console.Error.WriteLine(e);
+                    break;
+                }
+                if (!more) {
                     stack.Pop();
                     continue;
                 }

@@ -169,6 +169,7 @@ public class GameView : MonoBehaviour
     }
 
     void TryShowPause() {
+        DoPause();
     }
 
     void Init() {

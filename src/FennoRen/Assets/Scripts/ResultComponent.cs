@@ -197,6 +197,10 @@ public class ResultComponent : MonoBehaviour
                 if (continueAction != null) continueAction();
                 Close();
             }
+            else
+            {
+                isClaiming = false;
+            }
         });
     }
     

@@ -151,8 +151,6 @@ public class PlayerMan : UnitySingleton<PlayerMan>
             {
                 return true;
             }
-
-            return false;
         }
 
         
