@@ -56,8 +56,8 @@ public class LevelTests
         Run.Do("click PauseComponent.ResumeClicked", "tap");
         Assert.Contains("dialogs: \n", Run.Screen.Replace("\r", ""));
         Assert.Equal(1, Count<EggComponent>());
-        Run.Do("pause"); // the app goes to the background mid-level
-        Assert.Contains("dialogs: PauseView", Run.Screen);
+        Run.Do("pause", "resume", "pause"); // the app goes to the background mid-level, twice: one PauseView
+        Assert.Contains("dialogs: PauseView\n", Run.Screen.Replace("\r", ""));
         Run.Do("resume", "click PauseComponent.ResumeClicked", "tap");
         Assert.Equal(2, Count<EggComponent>());
         Run.Do("click GameView.OnPauseClicked", "click PauseComponent.RestartClicked");

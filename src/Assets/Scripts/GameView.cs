@@ -169,7 +169,9 @@ public class GameView : MonoBehaviour
     }
 
     void TryShowPause() {
-        DoPause();
+        if (!stopped) {
+            DoPause();
+        }
     }
 
     void Init() {
