@@ -80,7 +80,7 @@ public class LevelTests
         int shown = int.Parse(Run.Screen.Split("rewardText: +")[1].Split('\n')[0]);
         Assert.Equal(0, shown % 3);
         Assert.InRange(shown / 3, Constant.MultiClaimRange[0], Constant.MultiClaimRange[1]);
-        Assert.Equal(diamonds + 3 + shown, Run.Player.diamonds);
+        Assert.Equal(diamonds + shown, Run.Player.diamonds); // the shown reward in all, the 3 paid at the result among them
         Run.Do("wait 2");
         Assert.Contains("== MergeScene", Run.Screen);
         Assert.Contains("lbLevelTitle: Level 3", Run.Screen);

@@ -324,6 +324,11 @@ namespace DG.Tweening
             return t;
         }
 
+        public static void Kill(this Tween t)
+        {
+            t.active = false;
+        }
+
         public static void Restart(this Tween t)
         {
             if (!t.active) {

@@ -156,7 +156,7 @@ public class GameView : MonoBehaviour
         var oldPos = ndDangerWarn.transform.position;
         ndDangerWarn.transform.position = new Vector3(oldPos.x, pos.y, oldPos.z);
         if (lastSequence != null) {
-            lastSequence.Pause<Sequence>();
+            lastSequence.Kill();
         }
         ndDangerWarn.SetActive(true);
         lastSequence = DOTween.Sequence().AppendInterval(1).AppendCallback(() => {
@@ -204,7 +204,7 @@ public class GameView : MonoBehaviour
         if (level > Constant.MaxLevel) {
             // 随机
             PlayerMan.Instance.ClearDiePosition();
-            level = Random.Range(1, Constant.MaxLevel);
+            level = Random.Range(1, Constant.MaxLevel + 1);
             
         }
         GameMan.Instance.level = level;

@@ -238,7 +238,8 @@ public class ResultComponent : MonoBehaviour
             {
                 if (num == 0)
                 {
-                    UnitySingleton<PlayerMan>.Instance.AddDiamonds(rewardDiamonds, "pass");
+                    //通关奖励在结算时已经发放，这里只补上倍数的部分
+                    UnitySingleton<PlayerMan>.Instance.AddDiamonds(rewardDiamonds - Constant.LevelFinishReward, "pass");
                 }
                 else if (num == 1)
                 {

@@ -14,6 +14,7 @@ public class SkinPageComponent : MonoBehaviour
     private int ROW_COUNT                = 3;
     
     private List<GameObject> cells       = new List<GameObject>();
+    private List<GameObject> lockedCells = new List<GameObject>();
     private float totalAnimTime;
 
     private float currentDelayTime;
@@ -48,7 +49,7 @@ public class SkinPageComponent : MonoBehaviour
             cells[i].GetComponent<SkinItemComponent>().HideSelect();
         }
         
-        cells = GetLockedCells(cells);
+        lockedCells = GetLockedCells(cells);
         
         currentDelayTime = 0.1f;
         ShowCellAnim();
@@ -97,8 +98,8 @@ public class SkinPageComponent : MonoBehaviour
         
         UnitySingleton<AudioPlayer>.Instance.PlayEffectByKey("scatter_1");
         
-        int idx = UnityEngine.Random.Range(0, cells.Count);
-        cells[idx].GetComponent<SkinItemComponent>().ShowSelectAnim(currentDelayTime,
+        int idx = UnityEngine.Random.Range(0, lockedCells.Count);
+        lockedCells[idx].GetComponent<SkinItemComponent>().ShowSelectAnim(currentDelayTime,
             ShowCellAnim);
             
     }

@@ -34,6 +34,9 @@ public class PopupMan : UnitySingleton<PopupMan>
         {
             watchAdsList.Add(watchAdsMap[key]);
         }
+
+        //开箱转盘不在通关弹窗里轮换
+        watchAdsMap.Add("box", new WatchAdsEntity(0, CheckWatchAdsOpenBox));
     }
 
     private bool showedWheel = false;

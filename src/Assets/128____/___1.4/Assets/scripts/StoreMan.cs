@@ -210,7 +210,7 @@ public class StoreMan : UnitySingleton<StoreMan>, IAdListener
                 {
                     PopupRewardItemDlg(itemCfg, "reward_video_" + name, ()=> 
                     {
-                        
+                        callback?.Invoke();
                     });
                     
                 });

@@ -194,6 +194,8 @@ public class StoreComponent : MonoBehaviour
         wallPageView.OnPageChanged = null;
         UnitySingleton<TTEventDispatcher>.Instance.RemoveEventListener("UpdateSkin", OnUpdateSkin);
         UnitySingleton<TTEventDispatcher>.Instance.RemoveEventListener("UpdateDiamonds", OnUpdateDiamonds);
+        if (randomSequence != null) randomSequence.Kill();
+        if (freeDiamondSequence != null) freeDiamondSequence.Kill();
     }
 
     private void OnPageChanged(int index)
@@ -211,6 +213,8 @@ public class StoreComponent : MonoBehaviour
         currentEggPageIndex = index;
         currentEggSkinPageView = eggSkinPageViews[index];
 
+        UpdateIndicator();
+
         OnUpdateBottomButton();
     }
 
@@ -218,6 +222,8 @@ public class StoreComponent : MonoBehaviour
     {
         currentWallPageIndex = index;
         currentWallSkinPageView = wallSkinPageViews[index];
+
+        UpdateIndicator();
 
         OnUpdateBottomButton();
     }
@@ -250,7 +256,7 @@ public class StoreComponent : MonoBehaviour
             btnRandomUnlock.interactable = true;
             spRandomUnlockMask.gameObject.SetActive(false);
 
-            if (randomSequence != null) randomSequence.Pause();
+            if (randomSequence != null) randomSequence.Kill();
             randomSequence = DOTween.Sequence()
                 .Append(ndRandomUnlock.transform.DOScale(baseScale * 1.05f, 0.2f))
                 .Append(ndRandomUnlock.transform.DOScale(baseScale * 1f, 0.2f))
@@ -258,7 +264,7 @@ public class StoreComponent : MonoBehaviour
                 .Append(ndRandomUnlock.transform.DOScale(baseScale * 1f, 0.2f))
                 .SetLoops(-1);
 
-            if (freeDiamondSequence != null) freeDiamondSequence.Pause();
+            if (freeDiamondSequence != null) freeDiamondSequence.Kill();
             ndFreeDiamonds.transform.localScale = baseScale;
             ndFreeDiamonds.SetActive(true);
 
@@ -270,7 +276,7 @@ public class StoreComponent : MonoBehaviour
             btnRandomUnlock.interactable = false;
             spRandomUnlockMask.gameObject.SetActive(true);
 
-            if (freeDiamondSequence != null) freeDiamondSequence.Pause();
+            if (freeDiamondSequence != null) freeDiamondSequence.Kill();
             freeDiamondSequence = DOTween.Sequence()
                 .Append(ndFreeDiamonds.transform.DOScale(baseScale * 1.05f, 0.2f))
                 .Append(ndFreeDiamonds.transform.DOScale(baseScale * 1f, 0.2f))
@@ -278,7 +284,7 @@ public class StoreComponent : MonoBehaviour
                 .Append(ndFreeDiamonds.transform.DOScale(baseScale * 1f, 0.2f))
                 .SetLoops(-1);
 
-            if (randomSequence != null) randomSequence.Pause();
+            if (randomSequence != null) randomSequence.Kill();
             ndRandomUnlock.transform.localScale = baseScale;
             if (isAllSkinUnlocked)
             {
@@ -316,6 +322,14 @@ public class StoreComponent : MonoBehaviour
         {
             indicators[i].SetActive(i == currentPageIndex);
         }
+        for (int i = 0; i < eggIndicators.Count; i++)
+        {
+            eggIndicators[i].SetActive(i == currentEggPageIndex);
+        }
+        for (int i = 0; i < wallIndicators.Count; i++)
+        {
+            wallIndicators[i].SetActive(i == currentWallPageIndex);
+        }
     }
 
     public void DiamondGetSkinClicked()
@@ -338,7 +352,7 @@ public class StoreComponent : MonoBehaviour
         btnWallOn.GetComponent<Button>().interactable = false;
         btnBack.GetComponent<Button>().interactable = false;
 
-        if (randomSequence != null) randomSequence.Pause();
+        if (randomSequence != null) randomSequence.Kill();
         ndRandomUnlock.transform.localScale = Vector3.one * 0.8f;
     }
 
@@ -367,8 +381,9 @@ public class StoreComponent : MonoBehaviour
         OnUpdateBottomButton();
         OnUpdateSkin(null);
 
+        ItemType type = currentType;
         DOTween.Sequence().AppendInterval(0.2f).AppendCallback(() => {
-            GetItemComponent.CreateAndPop(Resources.Load<SpriteAtlas>(UnitySingleton<GameMan>.Instance.GetItemAtlasName(currentType)).GetSprite(skinCfg.image), "+" + 1, (b) => { });
+            GetItemComponent.CreateAndPop(Resources.Load<SpriteAtlas>(UnitySingleton<GameMan>.Instance.GetItemAtlasName(type)).GetSprite(skinCfg.image), "+" + 1, (b) => { });
         });
     }
 
