@@ -42,6 +42,12 @@ public class MergeBoardTests
         Assert.Contains("lblCoins: " + UnitySingleton<Utils>.Instance.GetCommaNum(Run.Player.GetCoins()), Run.Screen);
         Assert.Contains("lbIncome: +50", Run.Screen);
         Assert.Contains("lbIncome: +110", Run.Screen);
+
+        var big = new MergeSkinConfig { initCoins = 2, initCoinsUnit = 7, incomeCoins = 3, incomeCoinsUnit = 7 };
+        ConfigMan.Instance.mergeSkinList.Add(big);
+        ConfigMan.Instance.CalculateRealCoins();
+        Assert.Equal(2 * BigInteger.Pow(1000, 7), big.realInitCoins);   // past the range of long
+        Assert.Equal(3 * BigInteger.Pow(1000, 7), big.realIncomeCoins);
     }
 
     [Fact]

@@ -66,6 +66,13 @@ public class MergePopupTests
         Assert.Equal(-1, Merge.currentFreeSkinId);
         Run.Do("wait 30");
         Assert.Contains("4:L7 | 5:L7 | 6:L7 | 7:L7 | 8:L" + free, Board);
+
+        // after the visit the free badge hides for a minute, then shows again
+        GameObject badge = UnityEngine.Object.FindObjectOfType<MergeScene>().ndStoreFree;
+        Run.Do("click MergeStoreComponent.CloseClicked", "wait 30");
+        Assert.False(badge.activeSelf);
+        Run.Do("wait 31");
+        Assert.True(badge.activeSelf);
     }
 
     [Fact]
@@ -112,6 +119,7 @@ public class MergePopupTests
         Assert.Equal("dialogs: WheelView", Dialogs);
         Run.Do("wait 6");
         Assert.Equal("dialogs: GetItemView, WheelView", Dialogs);
+        Assert.Contains("wheel_pin", ((System.Collections.IDictionary)Run.Field(AudioPlayer.Instance, "sources")).Keys.Cast<string>());
 
         var reward = (WheelConfig)Run.Field(UnityEngine.Object.FindObjectOfType<WheelComponent>(), "wheelConfig");
         int diamonds = Run.Player.diamonds;
@@ -122,6 +130,11 @@ public class MergePopupTests
         else if (reward.type == ItemType.COINS) Assert.InRange(Run.Player.GetCoins() - coins - reward.count, 0, 230);
         else if (reward.type == ItemType.BOX) Assert.Equal("board: 1:L6 | 2:box | 3:box | 4:-", Board);
         else Assert.Equal(3, Merge.GetSlotData(2).dropSkinId);   // the skin three levels below the top, in a box
+
+        // leaving the board stops the fly gift's schedule
+        object schedule = Run.Field(UnityEngine.Object.FindObjectOfType<MergeScene>(), "flyGiftSequence");
+        Run.Do("click MergeScene.OnStartClicked");
+        Assert.False((bool)Run.Field(schedule, "active"));
     }
 
     [Fact]

@@ -40,7 +40,7 @@ namespace UnityEngine
         }
     }
 
-    public enum TouchPhase { Began, Moved, Ended }
+    public enum TouchPhase { Began, Moved, Ended, Canceled }
 
     public enum KeyCode { Escape = 27 }
 

@@ -461,8 +461,8 @@ public class ConfigMan : UnitySingleton<ConfigMan> {
 
     public void CalculateRealCoins() {
         foreach (MergeSkinConfig cfg in mergeSkinList) {
-            cfg.realIncomeCoins = (BigInteger)(long)(cfg.incomeCoins * Math.Pow(1000d, cfg.incomeCoinsUnit));
-            cfg.realInitCoins = (BigInteger)(long)(cfg.initCoins * Math.Pow(1000d, cfg.initCoinsUnit));
+            cfg.realIncomeCoins = (BigInteger)(cfg.incomeCoins * Math.Pow(1000d, cfg.incomeCoinsUnit));
+            cfg.realInitCoins = (BigInteger)(cfg.initCoins * Math.Pow(1000d, cfg.initCoinsUnit));
         }
     }
 

@@ -4,6 +4,7 @@ using UnityEngine.UI;
 using System;
 using DG.Tweening;
 using System.Linq;
+using Newtonsoft.Json;
 
 public class WheelComponent : MonoBehaviour
 {
@@ -49,7 +50,7 @@ public class WheelComponent : MonoBehaviour
             case WheelType.DAILY_BONUS:
             case WheelType.NORMAL:
                 {
-                    wheelList = UnitySingleton<ConfigMan>.Instance.wheelConfigList;
+                    wheelList = JsonConvert.DeserializeObject<List<WheelConfig>>(JsonConvert.SerializeObject(UnitySingleton<ConfigMan>.Instance.wheelConfigList));
                 }
                 break;
             case WheelType.MERGE:
@@ -175,13 +176,13 @@ public class WheelComponent : MonoBehaviour
     void Update()
     {
         eplipsedTime += Time.deltaTime;
-        if (eplipsedTime - updateTime > 1000)
+        if (eplipsedTime - updateTime > 1)
         {
             updateTime = eplipsedTime;
             UpdateWheelItems();
         }
 
-        if(wheel.IsRotating() && eplipsedTime - wheelSpinTime > 1000) {
+        if(wheel.IsRotating() && eplipsedTime - wheelSpinTime > 1) {
             wheelSpinTime = eplipsedTime;
             UnitySingleton<AudioPlayer>.Instance.PlayEffectByKey("wheel_pin");
         }

@@ -106,7 +106,7 @@ public class MergeCell : MonoBehaviour
                     var seq1 = spGift1.gameObject.GetComponent<GiftData>().sequence;
                     if (seq1 != null)
                     {
-                        seq1.Pause();
+                        seq1.Kill();
                         spGift1.gameObject.GetComponent<GiftData>().sequence = null;
                     }
                     spGift1.gameObject.transform.localPosition = spGift1.gameObject.GetComponent<GiftData>().startPos;
@@ -115,7 +115,7 @@ public class MergeCell : MonoBehaviour
                     var seq2 = spGift2.gameObject.GetComponent<GiftData>().sequence;
                     if (seq2 != null)
                     {
-                        seq2.Pause();
+                        seq2.Kill();
                         spGift2.gameObject.GetComponent<GiftData>().sequence = null;
                     }
                     spGift2.gameObject.transform.localPosition = spGift2.gameObject.GetComponent<GiftData>().startPos;
@@ -124,7 +124,7 @@ public class MergeCell : MonoBehaviour
                     var seq3 = spGift3.gameObject.GetComponent<GiftData>().sequence;
                     if (seq3 != null)
                     {
-                        seq3.Pause();
+                        seq3.Kill();
                         spGift3.gameObject.GetComponent<GiftData>().sequence = null;
                     }
                     spGift3.gameObject.transform.localPosition = spGift3.gameObject.GetComponent<GiftData>().startPos;
@@ -235,7 +235,7 @@ public class MergeCell : MonoBehaviour
 
         if (spGift.GetComponent<GiftData>().sequence != null)
 		{
-            spGift.GetComponent<GiftData>().sequence.Pause();
+            spGift.GetComponent<GiftData>().sequence.Kill();
 		}
 
         spGift.gameObject.GetComponent<GiftData>().sequence =

@@ -159,6 +159,22 @@ public class MergeScene : MonoBehaviour
 
 		UnitySingleton<MergeMan>.Instance.StopMerge();
 
+		if (flyGiftSequence != null) {
+			flyGiftSequence.Kill();
+		}
+		if (freeStoreSequence != null) {
+			freeStoreSequence.Kill();
+		}
+		if (storeFreeSequence != null) {
+			storeFreeSequence.Kill();
+		}
+		if (mergeHandSequence != null) {
+			mergeHandSequence.Kill();
+		}
+		if (deleteSequence != null) {
+			deleteSequence.Kill();
+		}
+
 		UnitySingleton<AudioPlayer>.Instance.ClearAll();
 
 		UnitySingleton<DialogManager>.Instance.CloseAll();
@@ -370,8 +386,7 @@ public class MergeScene : MonoBehaviour
 				}
 
 				if (mergeHandSequence != null) {
-					mergeHandSequence.Restart();
-					return;
+					mergeHandSequence.Kill();
 				}
 				mergeHandSequence = DOTween.Sequence().AppendCallback(
 					() => {
@@ -625,7 +640,7 @@ public class MergeScene : MonoBehaviour
 		if (accelerateLeftTime > 0) {
 			lbAccelerate.text = UnitySingleton<Utils>.Instance.GetFormatTime(accelerateLeftTime);
 		} else {
-			lbAccelerate.text = "加速";
+			lbAccelerate.text = I2.Loc.LocalizationManager.GetTranslation("accelerate_title");
 		}
 	}
 
@@ -656,9 +671,8 @@ public class MergeScene : MonoBehaviour
 
 	private void OnUpdateCoins(TTEvent e)
 	{
+		lblCoins.text = UnitySingleton<Utils>.Instance.GetCommaNum(UnitySingleton<PlayerMan>.Instance.GetCoins());
 		if (UnitySingleton<MergeMan>.Instance.GetIncomeCoins() > 0) {
-			lblCoins.text = UnitySingleton<Utils>.Instance.GetCommaNum(UnitySingleton<PlayerMan>.Instance.GetCoins());
-
 			DOTween.Sequence().Append(lblCoins.transform.DOScale(Vector3.one * 1.2f, 0.1f)).Append(lblCoins.transform.DOScale(Vector3.one * 1f, 0.1f));
 		}
 	}
@@ -734,7 +748,7 @@ public class MergeScene : MonoBehaviour
 
 		GameObject slotNode = GetClosestSlot(touchLocation, false);
 		if (slotNode) {
-			if (Input.touchSupported) {
+			if (Input.touchSupported && Input.touchCount > 0) {
                 if (EventSystem.current.IsPointerOverGameObject(Input.GetTouch(0).fingerId))
                     return false;
             } else {
@@ -974,6 +988,7 @@ public class MergeScene : MonoBehaviour
 					OnTouchMove(touch.position);
 					break;
 				case TouchPhase.Ended:
+				case TouchPhase.Canceled:
 					OnTouchEnd(touch.position);
 					break;
 			}
@@ -1081,8 +1096,12 @@ public class MergeScene : MonoBehaviour
 			}
 		});
 		if (storeFreeSequence != null) {
-			storeFreeSequence.Pause();
+			storeFreeSequence.Kill();
 			storeFreeSequence = null;
+		}
+		if (freeStoreSequence != null) {
+			freeStoreSequence.Kill();
+			freeStoreSequence = null;
 		}
 		ndStoreFree.SetActive(false);
 		TryHideSetting();
@@ -1245,7 +1264,7 @@ public class MergeScene : MonoBehaviour
 		float firstYPos = UnityEngine.Random.Range(Screen.height * 0.1f, Screen.height * 0.95f);
 		float endYPos = UnityEngine.Random.Range(Screen.height * 0.1f, Screen.height * 0.95f);
 		if (flyGiftSequence != null) {
-			flyGiftSequence.Pause();
+			flyGiftSequence.Kill();
 			flyGiftSequence = null;
 		}
 
@@ -1270,7 +1289,7 @@ public class MergeScene : MonoBehaviour
 	private void FlyAway()
 	{
 		if (flyGiftSequence != null) {
-			flyGiftSequence.Pause();
+			flyGiftSequence.Kill();
 			flyGiftSequence = null;
 		}
 		ndFlyGift.transform.position = new Vector3(-10 - FLY_GIFT_MIN_X, UnityEngine.Random.Range(Screen.height * 0.1f, Screen.height * 0.95f), 0);
@@ -1280,7 +1299,7 @@ public class MergeScene : MonoBehaviour
 	private void ScheduleFlyGift()
 	{
 		if (flyGiftSequence != null) {
-			flyGiftSequence.Pause();
+			flyGiftSequence.Kill();
 			flyGiftSequence = null;
 		}
 		flyGiftSequence = DOTween.Sequence().AppendInterval(30).AppendCallback(

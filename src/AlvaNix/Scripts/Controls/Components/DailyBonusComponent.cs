@@ -112,6 +112,8 @@ public class DailyBonusComponent : MonoBehaviour
                 itemConfig.image = "diamond";
                 PopupClaimReward(itemConfig, () => { });
                 btnDouble.interactable = false;
+                // 看过广告后今天不能再领双倍，当前界面仍可领取今天的奖励
+                UnitySingleton<PlayerMan>.Instance.SetLastClaimDailyBonusDay(UnitySingleton<Utils>.Instance.GetDayByTs(UnitySingleton<Utils>.Instance.GetTotalMillionSeconds(System.DateTime.Now)));
             }
         });
     }

@@ -481,7 +481,7 @@ public class MergeMan : UnitySingleton<MergeMan> {
 
         var leftTime = mergeData.bufData[bufType].bufTime;
 
-        if (leftTime < 0) {
+        if (leftTime <= 0) {
             leftTime = 0;
 
             // 重置

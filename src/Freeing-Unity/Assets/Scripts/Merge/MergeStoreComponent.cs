@@ -63,6 +63,7 @@ public class MergeStoreComponent : MonoBehaviour
     {
         UnitySingleton<DialogManager>.Instance.Close(gameObject);
         UnitySingleton<AdsManager>.Instance.ShowInterstitial(AdsPlace.Merge);
+        closeAction?.Invoke();
     }
 
 
