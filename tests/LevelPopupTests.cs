@@ -208,6 +208,16 @@ public class LevelPopupTests
         Assert.All(rewards.Skip(3), r => Assert.Contains(r, cfg.boxReward3));
         Assert.Equal(SkinType.Box, rewards[0].skinConfig.type);
 
+        // Shuffle puts each item first equally often (expected 100 of 900)
+        UnityEngine.Random.InitState(3);
+        var firsts = new int[9];
+        for (int i = 0; i < 900; i++) {
+            List<int> items = Enumerable.Range(0, 9).ToList();
+            Utils.Instance.Shuffle(items);
+            firsts[items[0]]++;
+        }
+        Assert.All(firsts, n => Assert.InRange(n, 60, 140));
+
         foreach (SkinConfig s in ConfigMan.Instance.GetSkinListByType(SkinType.Box, ItemType.EGG_SKIN))
             PlayerMan.Instance.SetClaimedSkin(s.id, ItemType.EGG_SKIN);
         for (int i = 0; i < 10; i++) {
@@ -249,6 +259,11 @@ public class LevelPopupTests
             Run.Player.currentKeyCount = 3;
             Assert.True(popups.TryShowPassPopup());
             Assert.Contains("dialogs: ChestRoom", Run.Screen);
+
+            // the box wheel is offered for an ad on its own call, not among the pass popups
+            Assert.True(popups.CheckWatchAdsOpenBox(null));
+            Assert.Contains("dialogs: BoxView, ChestRoom", Run.Screen);
+            Assert.False(popups.CheckWatchAdsOpenBox(null));
         } finally {
             Constant.MaxPopCount = maxPop;
         }

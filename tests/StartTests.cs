@@ -84,6 +84,17 @@ public class StartTests
     [Fact]
     public void AFailingConfigUrlOrAPageThatIsNotJsonLeavesTheDefaults()
     {
+        Run.Start();
+        var answers = new List<string>();
+        UnitySingleton<HttpManager>.Instance.DoGet("http://127.0.0.1:1/a", (ok, text) => answers.Add("a " + ok));
+        UnitySingleton<HttpManager>.Instance.DoGet("http://127.0.0.1:1/b", (ok, text) => answers.Add("b " + ok));
+        for (int i = 0; i < 100 && answers.Count < 2; i++) {
+            System.Threading.Thread.Sleep(20);
+            Engine.Frame(0.03f);
+        }
+        answers.Sort();
+        Assert.Equal(new List<string> { "a False", "b False" }, answers);   // each request answers its own caller
+
         string old = Constant.ConfigUrl;
         int pop = Constant.MaxPopCount;
         var listener = new HttpListener();

@@ -74,7 +74,7 @@ public class Utils : UnitySingleton<Utils> {
 	* 相对于 1970 年一月一日所过了几天
 	* */
     public int GetDayByTs(long ts) {
-        return (int)Math.Floor(ts / 86400000.0f);
+        return (int)Math.Floor(ts / 86400000.0);
     }
 
     public string GetFormatTime(long timeSec) {
@@ -107,7 +107,12 @@ public class Utils : UnitySingleton<Utils> {
         if (list == null || list.Count == 0) {
             return;
         }
-        list.Sort(CompareRandom);
+        for (int i = list.Count - 1; i > 0; i--) {
+            int j = UnityEngine.Random.Range(0, i + 1);
+            T item = list[i];
+            list[i] = list[j];
+            list[j] = item;
+        }
     }
 
     private int CompareRandom<T>(T x, T y) {

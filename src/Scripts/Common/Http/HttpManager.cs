@@ -12,10 +12,10 @@ public class HttpManager : UnitySingleton<HttpManager> {
     public void DoGet(string url, System.Action<bool, string> action) {
         httpGetUrl = url;
         httpGetAction = action;
-        StartCoroutine(GetText());
+        StartCoroutine(GetText(url, action));
     }
 
-    IEnumerator GetText() {
+    IEnumerator GetText(string httpGetUrl, System.Action<bool, string> httpGetAction) {
         UnityWebRequest www = UnityWebRequest.Get(httpGetUrl);
         yield return www.SendWebRequest();
 

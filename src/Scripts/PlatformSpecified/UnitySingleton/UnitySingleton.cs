@@ -22,7 +22,7 @@ public class UnitySingleton<T> : MonoBehaviour where T : Component {
     public virtual void Awake() {
         DontDestroyOnLoad(gameObject);
 
-        if (_instance == null) {
+        if (_instance == null || _instance == this) {
             _instance = this as T;
             SingletonInit ();
         } else {
