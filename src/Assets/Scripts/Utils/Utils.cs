@@ -115,10 +115,6 @@ public class Utils : UnitySingleton<Utils> {
         }
     }
 
-    private int CompareRandom<T>(T x, T y) {
-        return UnityEngine.Random.Range(0f, 100f) < 50f ? -1 : 1;
-    }
-
     public void SetSpriteFrame(Image image, string atlasName, string imageName) {
         var atlas = Resources.Load<UnityEngine.U2D.SpriteAtlas>(atlasName);
         image.sprite = atlas.GetSprite(imageName);

@@ -7,11 +7,7 @@ public class HttpManager : UnitySingleton<HttpManager> {
 	public HttpManager() {
     }
 
-    private string httpGetUrl;
-    private System.Action<bool, string> httpGetAction;
     public void DoGet(string url, System.Action<bool, string> action) {
-        httpGetUrl = url;
-        httpGetAction = action;
         StartCoroutine(GetText(url, action));
     }
 
