@@ -201,7 +201,7 @@ public class LevelPopupTests
     public void GetBoxRewardsFallsBackToTheOtherSkinKindThenToFiftyDiamonds()
     {
         Run.Saved(p => p.level = 3);
-        BoxRewardConfig cfg = ConfigMan.Instance.boxRewarConfig;
+        BoxRewardConfig cfg = ConfigMan.Instance.boxRewardConfig;
         List<BoxConfig> rewards = GameMan.Instance.GetBoxRewards();
         Assert.Equal(9, rewards.Count);
         Assert.All(rewards.Skip(1).Take(2), r => Assert.Contains(r, cfg.boxReward2));
@@ -274,7 +274,7 @@ public class LevelPopupTests
     {
         Run.Saved(p => p.level = 3);
         PlayerMan man = PlayerMan.Instance;
-        long now = Utils.Instance.GetTotalMillionSeconds(DateTime.Now);
+        long now = Utils.Instance.GetTotalMilliseconds(DateTime.Now);
         Assert.Equal(0, man.GetSkinTime(ItemType.EGG_SKIN, 4));
         man.SetSkinTime(ItemType.EGG_SKIN, 4);
         man.SetClaimedSkin(4, ItemType.EGG_SKIN);

@@ -229,7 +229,7 @@ public class MergeBoardTests
         Assert.Equal(10, Man.GetBufLeftTime(BufType.IncomeSpeedUp4X));
         Man.DropBox(1, 2, DropBoxLevel.Normal);
         Man.UseBufAddTime(BufType.AutoMerge, 10);
-        Assert.True(Man.GetSlotData(2).dropEndTime <= (float)Run.Field(Man, "elpasedTime") + 5);
+        Assert.True(Man.GetSlotData(2).dropEndTime <= (float)Run.Field(Man, "elapsedTime") + 5);
     }
 
     [Fact]

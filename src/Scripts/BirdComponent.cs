@@ -16,7 +16,7 @@ public class BirdComponent : MonoBehaviour
         progress.SetActive(false);
         PROGRESS_WIDTH = topProgress.size.x;
         OnUpdateSkin(null);
-        animationing = true;
+        animating = true;
     }
 
     void OnDestroy()
@@ -24,19 +24,19 @@ public class BirdComponent : MonoBehaviour
         UnitySingleton<TTEventDispatcher>.Instance.RemoveEventListener("UpdateSkin", OnUpdateSkin);
     }
 
-    bool animationing = false;
+    bool animating = false;
     int animIndex = 0;
     float lastUpdateTime = 0f;
-    float eplasedTime = 0f;
+    float elapsedTime = 0f;
 
     void Update()
     {
-        if (animationing)
+        if (animating)
         {
-            eplasedTime += Time.deltaTime;
-            if (eplasedTime - lastUpdateTime > 0.1f)
+            elapsedTime += Time.deltaTime;
+            if (elapsedTime - lastUpdateTime > 0.1f)
             {
-                lastUpdateTime = eplasedTime;
+                lastUpdateTime = elapsedTime;
                 sprite.sprite = spriteAtlases[animIndex % spriteAtlases.Count];
                 animIndex++;
             }
@@ -55,14 +55,14 @@ public class BirdComponent : MonoBehaviour
     public void SwitchDead()
     {
         SpriteAtlas spriteAtlas = Resources.Load<SpriteAtlas>("SkinsUI");
-        animationing = false;
+        animating = false;
         sprite.sprite = spriteAtlas.GetSprite("skin_" + UnitySingleton<PlayerMan>.Instance.GetCurrentSkinId(ItemType.SKIN) + "_d");
         GetComponent<Rigidbody2D>().freezeRotation = false;
     }
 
     public void SwitchRevive()
     {
-        animationing = true;
+        animating = true;
         transform.rotation = Quaternion.identity;
         GetComponent<Rigidbody2D>().freezeRotation = true;
         progress.SetActive(false);

@@ -429,7 +429,7 @@ public class ConfigMan : UnitySingleton<ConfigMan> {
     public List<DailyBonusConfig> dailyBonusList;
     public List<WheelConfig> wheelConfigList;
     public List<CardConfig> cardConfigList;
-    public BoxRewardConfig boxRewarConfig;
+    public BoxRewardConfig boxRewardConfig;
     public List<SkinConfig> eggConfigs;
     public List<DailyBonusConfig> dailyBonus2List;
     public List<BufConfig> bufList;
@@ -447,7 +447,7 @@ public class ConfigMan : UnitySingleton<ConfigMan> {
         dailyBonusList = loadConfig<List<DailyBonusConfig>>(DAILY_BONUS_CONFIGS);
         wheelConfigList = loadConfig<List<WheelConfig>>(WHEEL_CONFIGS);
         cardConfigList = loadConfig<List<CardConfig>>(CARD_CONFIGS);
-        boxRewarConfig = loadConfig<BoxRewardConfig>(BOX_CONFIGS);
+        boxRewardConfig = loadConfig<BoxRewardConfig>(BOX_CONFIGS);
         eggConfigs = loadConfig<List<SkinConfig>>(EGG_CONFIGS);
         dailyBonus2List = loadConfig<List<DailyBonusConfig>>(DAILY_BONUS2_CONFIGS);
         bufList = loadConfig<List<BufConfig>>(BUF_CONFIGS);

@@ -51,7 +51,7 @@ public class GameView : MonoBehaviour
     private bool showedHandGuide;
     private Dictionary<int, bool> perfectTriggerMap = new Dictionary<int, bool>();
     private int index = 1;
-    private float elpasedTime = 0;
+    private float elapsedTime = 0;
     private Vector2 startBirdPosition;
     private float lastGenerateTime = 0;
     private GameObject eggPrefab;
@@ -92,9 +92,9 @@ public class GameView : MonoBehaviour
         
         switch (gameStep) {
             case GameStep.Start:
-                elpasedTime += Time.deltaTime;
-                if (elpasedTime - lastCheckTime > 1) {
-                    lastCheckTime = elpasedTime;
+                elapsedTime += Time.deltaTime;
+                if (elapsedTime - lastCheckTime > 1) {
+                    lastCheckTime = elapsedTime;
                     eggDropCount = 0;
                     UpdateEgg();
                 }
@@ -415,7 +415,7 @@ public class GameView : MonoBehaviour
     }
 
     public void TapScreen() {
-        if (elpasedTime - lastGenerateTime < 0.17f) {
+        if (elapsedTime - lastGenerateTime < 0.17f) {
             return;
         }
         // 判断上方有没有物体
@@ -423,7 +423,7 @@ public class GameView : MonoBehaviour
         if (hit2D) {
             return;
         }
-        lastGenerateTime = elpasedTime;
+        lastGenerateTime = elapsedTime;
         eggDropCount++;
         if (eggDropCount > 5) {
             eggDropCount = 5;

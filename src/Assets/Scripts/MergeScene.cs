@@ -63,9 +63,9 @@ public class MergeScene : MonoBehaviour
 	private Sequence deleteSequence = null;
 	private GameObject rainCoins;
 	private int recommendedSkinId;
-	private bool hightlightDeleted = false;
+	private bool highlightDeleted = false;
 	private List<GameObject> slotList = new List<GameObject>();
-	private float elipsedTime = 0;
+	private float elapsedTime = 0;
 	private bool purchasing = false;
 
 	private bool settingAniming = false;
@@ -127,7 +127,7 @@ public class MergeScene : MonoBehaviour
 
 		InitBall();
 		InitMerge();
-		RefreshPuchaseButton();
+		RefreshPurchaseButton();
 		RefreshIncomeCoins();
 		OnUpdateCoins(null);
 		ShowFlyGift();
@@ -652,10 +652,10 @@ public class MergeScene : MonoBehaviour
 
 	private void OnRefreshPurchaseButton(TTEvent e)
 	{
-		RefreshPuchaseButton();
+		RefreshPurchaseButton();
 	}
 
-	private void RefreshPuchaseButton()
+	private void RefreshPurchaseButton()
 	{
 		int skinId = UnitySingleton<MergeMan>.Instance.GetRecommendedPurchaseSkinId();
 		UnitySingleton<Utils>.Instance.UpdateSkin(sprPurchaseSkin, skinId);
@@ -815,7 +815,7 @@ public class MergeScene : MonoBehaviour
 				if (lastSelectSlot != null && lastSelectSlot != slotNode) {
 					lastSelectSlot.GetComponent<MergeCell>().unhighlight();
 				}
-				UnhightlightDelete();
+				UnhighlightDelete();
 				slotNode.GetComponent<MergeCell>().highlight();
 				lastSelectSlot = slotNode;
 			} else {
@@ -824,9 +824,9 @@ public class MergeScene : MonoBehaviour
 				}
 
 				if (RectTransformUtility.RectangleContainsScreenPoint(ndDelete.GetComponent<RectTransform>(), touchLocation)) {
-					HightlightDelete();
+					HighlightDelete();
 				} else {
-					UnhightlightDelete();
+					UnhighlightDelete();
 				}
 
 
@@ -895,7 +895,7 @@ public class MergeScene : MonoBehaviour
 				lastSelectSlot.GetComponent<MergeCell>().unhighlight();
 			}
 
-			UnhightlightDelete();
+			UnhighlightDelete();
 			HideSameSkinHighlight();
 		}
 	}
@@ -907,7 +907,7 @@ public class MergeScene : MonoBehaviour
 			int emptySlotId = slot.GetComponent<MergeCell>().getSlotId();
 			SlotData emptySlotData = UnitySingleton<MergeMan>.Instance.GetSlotData(emptySlotId);
 			if (emptySlotData.skinId == skinId && emptySlotId != slotId) {
-				slot.GetComponent<MergeCell>().showSameSkinHightlight();
+				slot.GetComponent<MergeCell>().showSameSkinHighlight();
 			}
 		}
 	}
@@ -916,7 +916,7 @@ public class MergeScene : MonoBehaviour
 	{
 		for (int i = 0; i < slotList.Count; i++) {
 			GameObject slot = slotList[i];
-			slot.GetComponent<MergeCell>().stopSameSkinHightlight();
+			slot.GetComponent<MergeCell>().stopSameSkinHighlight();
 		}
 	}
 
@@ -939,20 +939,20 @@ public class MergeScene : MonoBehaviour
 		}
 	}
 
-	private void HightlightDelete()
+	private void HighlightDelete()
 	{
-		if (hightlightDeleted) {
+		if (highlightDeleted) {
 			return;
 		}
-		hightlightDeleted = true;
+		highlightDeleted = true;
 	}
 
-	private void UnhightlightDelete()
+	private void UnhighlightDelete()
 	{
-		if (!hightlightDeleted) {
+		if (!highlightDeleted) {
 			return;
 		}
-		hightlightDeleted = false;
+		highlightDeleted = false;
 	}
 
 	// Update is called once per frame
@@ -962,15 +962,15 @@ public class MergeScene : MonoBehaviour
 			OnBackClicked();
 		}
 
-		elipsedTime += Time.deltaTime;
+		elapsedTime += Time.deltaTime;
 
-		if (elipsedTime - lastUpdateTime > 5) {
-			lastUpdateTime = elipsedTime;
+		if (elapsedTime - lastUpdateTime > 5) {
+			lastUpdateTime = elapsedTime;
 			ShowFlyGift();
 		}
 
-		if (elipsedTime - lastUpdateSecondTime > 1) {
-			lastUpdateSecondTime = elipsedTime;
+		if (elapsedTime - lastUpdateSecondTime > 1) {
+			lastUpdateSecondTime = elapsedTime;
 			OnUpdateSecond();
 		}
 
@@ -1056,7 +1056,7 @@ public class MergeScene : MonoBehaviour
 			int newSlotId = UnitySingleton<MergeMan>.Instance.PurchaseSkin(recommendedSkinId);
 			if (newSlotId > 0) {
 				// 刷新购买按钮显示
-				RefreshPuchaseButton();
+				RefreshPurchaseButton();
 				// 刷新slot显示
 				GameObject slot = GetSlotNode(newSlotId);
 				if (slot) {
@@ -1153,7 +1153,7 @@ public class MergeScene : MonoBehaviour
 			UnitySingleton<GuideMan>.Instance.Hide();
 		}
 		// 这两个buff都弹出buff详情
-		BufDetailComponent.CreateAndPopBufDefail(BufType.IncomeSpeedUp2X);
+		BufDetailComponent.CreateAndPopBufDetail(BufType.IncomeSpeedUp2X);
 
 		TryHideSetting();
 	}
@@ -1161,21 +1161,21 @@ public class MergeScene : MonoBehaviour
 	public void OnCoinsMulti4XClicked()
 	{
 		UnitySingleton<AudioPlayer>.Instance.PlayEffectByKey("button");
-		BufDetailComponent.CreateAndPopBufDefail(BufType.IncomeSpeedUp4X);
+		BufDetailComponent.CreateAndPopBufDetail(BufType.IncomeSpeedUp4X);
 		TryHideSetting();
 	}
 
 	public void OnDropStormClicked()
 	{
 		UnitySingleton<AudioPlayer>.Instance.PlayEffectByKey("button");
-		BufDetailComponent.CreateAndPopBufDefail(BufType.DropSpeedUp);
+		BufDetailComponent.CreateAndPopBufDetail(BufType.DropSpeedUp);
 		TryHideSetting();
 	}
 
 	public void OnAutoMergeClicked()
 	{
 		UnitySingleton<AudioPlayer>.Instance.PlayEffectByKey("button");
-		BufDetailComponent.CreateAndPopBufDefail(BufType.AutoMerge);
+		BufDetailComponent.CreateAndPopBufDetail(BufType.AutoMerge);
 		TryHideSetting();
 	}
 
@@ -1229,7 +1229,7 @@ public class MergeScene : MonoBehaviour
 	public void OnAccelerateClicked()
 	{
 		UnitySingleton<AudioPlayer>.Instance.PlayEffectByKey("button");
-		BufDetailComponent.CreateAndPopBufDefail(BufType.IncomeAccelerate);
+		BufDetailComponent.CreateAndPopBufDetail(BufType.IncomeAccelerate);
 		TryHideSetting();
 	}
 

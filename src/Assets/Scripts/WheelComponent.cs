@@ -28,14 +28,14 @@ public class WheelComponent : MonoBehaviour
     WheelType wheelType;
     Action startWheelCallback;
     Action<bool> closeCallback;
-    float eplipsedTime;
+    float elapsedTime;
     WheelConfig wheelConfig;
     float wheelSpinTime;
     bool wheeled;
 
     void Start()
     {
-        eplipsedTime = 0;
+        elapsedTime = 0;
         updateTime = 0;
         wheelSpinTime = 0;
     }
@@ -175,15 +175,15 @@ public class WheelComponent : MonoBehaviour
 
     void Update()
     {
-        eplipsedTime += Time.deltaTime;
-        if (eplipsedTime - updateTime > 1)
+        elapsedTime += Time.deltaTime;
+        if (elapsedTime - updateTime > 1)
         {
-            updateTime = eplipsedTime;
+            updateTime = elapsedTime;
             UpdateWheelItems();
         }
 
-        if(wheel.IsRotating() && eplipsedTime - wheelSpinTime > 1) {
-            wheelSpinTime = eplipsedTime;
+        if(wheel.IsRotating() && elapsedTime - wheelSpinTime > 1) {
+            wheelSpinTime = elapsedTime;
             UnitySingleton<AudioPlayer>.Instance.PlayEffectByKey("wheel_pin");
         }
     }

@@ -59,7 +59,7 @@ public class AdsManager: UnitySingleton<AdsManager> {
             AdsPlace place = (AdsPlace)i;
             AdPlaceInfo adInfo = new AdPlaceInfo();
             adInfo.interval = 120 * 1000;
-            adInfo.lastShowTime = Utils.Instance.GetTotalMillionSeconds(System.DateTime.Now);
+            adInfo.lastShowTime = Utils.Instance.GetTotalMilliseconds(System.DateTime.Now);
             adPlaceMap.Add(place, adInfo);
         }
     }
@@ -134,7 +134,7 @@ public class AdsManager: UnitySingleton<AdsManager> {
             return false;
         }
 
-        long current = Utils.Instance.GetTotalMillionSeconds(System.DateTime.Now);
+        long current = Utils.Instance.GetTotalMilliseconds(System.DateTime.Now);
         Debug.Log("AdsManager showInterstitial place:" + place + ", interval:" + info.interval + ",current interval:" + (current - info.lastShowTime));
         if(current - info.lastShowTime < info.interval) {
             return false;
@@ -168,7 +168,7 @@ public class AdsManager: UnitySingleton<AdsManager> {
     }
 
     public bool IsInterstitialDisabled() {
-        long current = Utils.Instance.GetTotalMillionSeconds(System.DateTime.Now);
+        long current = Utils.Instance.GetTotalMilliseconds(System.DateTime.Now);
         return disableInterstitialTime - current > 0;
     }
 
@@ -182,7 +182,7 @@ public class AdsManager: UnitySingleton<AdsManager> {
 
     public void SetInterstitialShowed(AdsPlace place) {
         AdPlaceInfo info = adPlaceMap[place];
-        info.lastShowTime = Utils.Instance.GetTotalMillionSeconds(System.DateTime.Now);
+        info.lastShowTime = Utils.Instance.GetTotalMilliseconds(System.DateTime.Now);
     }
 
     public bool IsRewardVideoReady() {
@@ -204,7 +204,7 @@ public class AdsManager: UnitySingleton<AdsManager> {
 
 
     public void DisableInterstitialWithTime(long seconds) {
-        disableInterstitialTime = Utils.Instance.GetTotalMillionSeconds(System.DateTime.Now) + seconds * 1000;
+        disableInterstitialTime = Utils.Instance.GetTotalMilliseconds(System.DateTime.Now) + seconds * 1000;
     }
 
     public void OnAdFinished(string str) {
@@ -226,12 +226,12 @@ public class AdsManager: UnitySingleton<AdsManager> {
         Debug.Log("NativeCallBack OnVideoAdFinished");
         VideoReturnInfo returnInfo = JsonUtility.FromJson<VideoReturnInfo>(str);
         bool skipped = returnInfo.isSkipped;
-        bool rewared = !skipped;
+        bool rewarded = !skipped;
         if(adListener != null) {
-            adListener.OnRewardedVideoFinished(rewared);
+            adListener.OnRewardedVideoFinished(rewarded);
         }
 
-        if(rewared) {
+        if(rewarded) {
             PlayerMan.Instance.AddRewardedAdCount();
         }
     }
@@ -253,7 +253,7 @@ public class AdsManager: UnitySingleton<AdsManager> {
         EnabledInterstitial(true);
         //disable interstitial ad 10 seconds
         DisableInterstitialWithTime(10);
-        lastRewardedTime = Utils.Instance.GetTotalMillionSeconds(System.DateTime.Now);
+        lastRewardedTime = Utils.Instance.GetTotalMilliseconds(System.DateTime.Now);
     }
 
     private string GetAdsPlaceName(AdsPlace place) {

@@ -9,7 +9,7 @@ public class AnalyseManager : UnitySingleton<AnalyseManager> {
     private static extern void addVirtualCurrency(string reason, int value);
 
     [DllImport("__Internal")]
-    private static extern void consumeVirtualCurrency(string itemName, int itemCount, int virutalCurrency);
+    private static extern void consumeVirtualCurrency(string itemName, int itemCount, int virtualCurrency);
 
     [DllImport("__Internal")]
     private static extern void trackLogin();
@@ -43,8 +43,8 @@ public class AnalyseManager : UnitySingleton<AnalyseManager> {
         AndroidUtils.Instance.CallStatic("addVirtualCurrency", reason, (double)value);
     }
 
-    public void ConsumeVirtualCurrency(string itemName, int itemCount, int virutalCurrency) {
-        AndroidUtils.Instance.CallStatic("consumeVirtualCurrency", itemName, itemCount, (double)virutalCurrency);
+    public void ConsumeVirtualCurrency(string itemName, int itemCount, int virtualCurrency) {
+        AndroidUtils.Instance.CallStatic("consumeVirtualCurrency", itemName, itemCount, (double)virtualCurrency);
     }
 
     public void TrackPlayerLevel(int level) {

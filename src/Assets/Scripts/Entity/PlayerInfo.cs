@@ -52,7 +52,7 @@ namespace Entity
             player.diamonds = Constant.DefaultUserDiamonds;
             player.level = 1;
             player.mergeData = MergeData.CreateDefault();
-            player.createDt = Utils.Instance.GetTotalMillionSeconds(DateTime.Now);
+            player.createDt = Utils.Instance.GetTotalMilliseconds(DateTime.Now);
             FixPlayer(player);
             return player;
         }
@@ -77,7 +77,7 @@ namespace Entity
             }
             if (player.createDt == 0)
             {
-                player.createDt = Utils.Instance.GetTotalMillionSeconds(DateTime.Now);
+                player.createDt = Utils.Instance.GetTotalMilliseconds(DateTime.Now);
             }
         }
     }

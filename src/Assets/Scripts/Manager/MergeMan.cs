@@ -17,8 +17,8 @@ public class MergeMan : UnitySingleton<MergeMan> {
 
     public List<Action> delayShowFuncs = new List<Action>();
 
-    private float elpasedTime;
-    private float lastElpasedTime;
+    private float elapsedTime;
+    private float lastElapsedTime;
     private bool inMergeScene;
 
     public int currentFreeSkinId;
@@ -61,10 +61,10 @@ public class MergeMan : UnitySingleton<MergeMan> {
             return;
         }
 
-        elpasedTime += Time.deltaTime;
+        elapsedTime += Time.deltaTime;
 
-        if (elpasedTime - lastElpasedTime > 1f) {
-            lastElpasedTime = elpasedTime;
+        if (elapsedTime - lastElapsedTime > 1f) {
+            lastElapsedTime = elapsedTime;
 
             OnUpdateGenerateCoins();
             OnUpdateGenerateDropBall();
@@ -89,7 +89,7 @@ public class MergeMan : UnitySingleton<MergeMan> {
             return;
         }
 
-        if (elpasedTime - lastGenerateDropBallTime < lastGenerateDeltaTime) {
+        if (elapsedTime - lastGenerateDropBallTime < lastGenerateDeltaTime) {
             return;
         }
 
@@ -97,7 +97,7 @@ public class MergeMan : UnitySingleton<MergeMan> {
 
         if (slotId > 0) {
             // pop drop ball
-            lastGenerateDropBallTime = elpasedTime;
+            lastGenerateDropBallTime = elapsedTime;
 
             if (!HasBuf(BufType.DropSpeedUp)) {
                 lastGenerateDeltaTime = UnityEngine.Random.Range(15, 20);
@@ -137,10 +137,10 @@ public class MergeMan : UnitySingleton<MergeMan> {
 
         // auto merge 
         if (HasBuf(BufType.AutoMerge)) {
-            slotData.dropEndTime = elpasedTime + 5;
+            slotData.dropEndTime = elapsedTime + 5;
         }
         else {
-            slotData.dropEndTime = elpasedTime + UnityEngine.Random.Range(20, 30);
+            slotData.dropEndTime = elapsedTime + UnityEngine.Random.Range(20, 30);
         }
 
         slotData.dropBoxLevel = dropBoxLevel;
@@ -190,7 +190,7 @@ public class MergeMan : UnitySingleton<MergeMan> {
         foreach (var slotId in mergeData.slotData.Keys) {
             var slotData = mergeData.slotData[slotId];
 
-            if (slotData.dropSkinId > 0 && slotData.dropEndTime != -2f && slotData.dropEndTime - elpasedTime <= 0) {
+            if (slotData.dropSkinId > 0 && slotData.dropEndTime != -2f && slotData.dropEndTime - elapsedTime <= 0) {
                 slotData.skinId = slotData.dropSkinId;
                 slotData.dropSkinId = -1;
                 slotData.dropEndTime = -1;
@@ -219,14 +219,14 @@ public class MergeMan : UnitySingleton<MergeMan> {
         }
 
         // purchase
-        if (elpasedTime - lastAutoPurchaseTime >= 1.6f) {
-            lastAutoPurchaseTime = elpasedTime;
+        if (elapsedTime - lastAutoPurchaseTime >= 1.6f) {
+            lastAutoPurchaseTime = elapsedTime;
             StartQuickPurchase();
         }
 
         // merge
-        if (elpasedTime - lastAutoMergeTime >= 0.6f) {
-            lastAutoMergeTime = elpasedTime;
+        if (elapsedTime - lastAutoMergeTime >= 0.6f) {
+            lastAutoMergeTime = elapsedTime;
             StartAutoMerge();
         }
     }
@@ -494,8 +494,8 @@ public class MergeMan : UnitySingleton<MergeMan> {
             foreach (var slotId in mergeData.slotData.Keys) {
                 var slotData = mergeData.slotData[slotId];
 
-                if (slotData.dropSkinId > 0 && slotData.dropEndTime - elpasedTime > 5) {
-                    slotData.dropEndTime = elpasedTime + 5;
+                if (slotData.dropSkinId > 0 && slotData.dropEndTime - elapsedTime > 5) {
+                    slotData.dropEndTime = elapsedTime + 5;
                 }
             }
         }
@@ -940,8 +940,8 @@ public class MergeMan : UnitySingleton<MergeMan> {
     }
 
     public void PlayGenerateCoinsAudio() {
-        if (elpasedTime - lastPlayAddCoinsTime > 1f) {
-            lastPlayAddCoinsTime = elpasedTime;
+        if (elapsedTime - lastPlayAddCoinsTime > 1f) {
+            lastPlayAddCoinsTime = elapsedTime;
             // 产出金币
             UnitySingleton<AudioPlayer>.Instance.PlayEffectByKey("audio/get_coins");
         }
@@ -1190,7 +1190,7 @@ public class MergeMan : UnitySingleton<MergeMan> {
             return 0;
         }
 
-        var lastLeaveTime = UnitySingleton<Utils>.Instance.GetTotalMillionSeconds(DateTime.Now) - UnitySingleton<PlayerMan>.Instance.player.lastLeaveTime;
+        var lastLeaveTime = UnitySingleton<Utils>.Instance.GetTotalMilliseconds(DateTime.Now) - UnitySingleton<PlayerMan>.Instance.player.lastLeaveTime;
         var lastLeaveSec = (long)(lastLeaveTime / 1000);
         if (lastLeaveSec < 60) {
             return 0;

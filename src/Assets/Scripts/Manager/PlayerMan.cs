@@ -235,12 +235,12 @@ public class PlayerMan : UnitySingleton<PlayerMan>
 
     public long GetRegisterDay()
     {
-        return (Utils.Instance.GetTotalMillionSeconds(DateTime.Now)- player.createDt) / 86400000L + 1;
+        return (Utils.Instance.GetTotalMilliseconds(DateTime.Now)- player.createDt) / 86400000L + 1;
     }
 
     public int CurrentDay()
     {
-        return Utils.Instance.GetDayByTs(Utils.Instance.GetTotalMillionSeconds(DateTime.Now));
+        return Utils.Instance.GetDayByTs(Utils.Instance.GetTotalMilliseconds(DateTime.Now));
     }
 
     public int CheckConsecutiveLoginDay() 
@@ -275,7 +275,7 @@ public class PlayerMan : UnitySingleton<PlayerMan>
         {
             player.skinTimeMap[itemType] = new Dictionary<int, long>();
         }
-        player.skinTimeMap[itemType][skinId] = Utils.Instance.GetTotalMillionSeconds(DateTime.Now) + 43200000L;
+        player.skinTimeMap[itemType][skinId] = Utils.Instance.GetTotalMilliseconds(DateTime.Now) + 43200000L;
         FlushToStorage();
     }
 
@@ -301,7 +301,7 @@ public class PlayerMan : UnitySingleton<PlayerMan>
         }
         if (player.skinTimeMap[itemType].ContainsKey(skinId))
         {
-           long value = player.skinTimeMap[itemType][skinId] - Utils.Instance.GetTotalMillionSeconds(DateTime.Now);
+           long value = player.skinTimeMap[itemType][skinId] - Utils.Instance.GetTotalMilliseconds(DateTime.Now);
             if ( value> 0 )
             {
                 return true;
@@ -362,7 +362,7 @@ public class PlayerMan : UnitySingleton<PlayerMan>
         player.keyCollectedMap[level] = true;
     }
 
-    public bool IsKeyColledted(int level)
+    public bool IsKeyCollected(int level)
     {
         return player.keyCollectedMap.ContainsKey(level) && player.keyCollectedMap[level];
     }

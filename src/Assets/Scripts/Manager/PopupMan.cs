@@ -42,7 +42,7 @@ public class PopupMan : UnitySingleton<PopupMan>
     private bool showedWheel = false;
     private int lastPopCount = 0;
     public int resultCount = 0;
-    int allPopedResult = 0;
+    int allPoppedResult = 0;
 
     public void AddResultCount()
     {
@@ -66,7 +66,7 @@ public class PopupMan : UnitySingleton<PopupMan>
 
     public bool CheckDailyBonus()
     {
-        if (PlayerMan.Instance.player.lastClaimDailyBonusDay < Utils.Instance.GetDayByTs(Utils.Instance.GetTotalMillionSeconds(DateTime.Now)))
+        if (PlayerMan.Instance.player.lastClaimDailyBonusDay < Utils.Instance.GetDayByTs(Utils.Instance.GetTotalMilliseconds(DateTime.Now)))
         {
             DailyBonusComponent.CreateAndPop();
             return true;
@@ -127,9 +127,9 @@ public class PopupMan : UnitySingleton<PopupMan>
             }
         }
 
-        if(allPopedResult == 0)
+        if(allPoppedResult == 0)
         {
-            allPopedResult = resultCount;
+            allPoppedResult = resultCount;
         }
 
         return false;
@@ -167,12 +167,12 @@ public class PopupMan : UnitySingleton<PopupMan>
 
     public void TryResetPopCount()
     {
-        if(allPopedResult > 0)
+        if(allPoppedResult > 0)
         {
-            if (resultCount - allPopedResult > Constant.PopupResetLimit)
+            if (resultCount - allPoppedResult > Constant.PopupResetLimit)
             {
                 //exceed check count, then reset.
-                allPopedResult = 0;
+                allPoppedResult = 0;
                 for (int i = 0; i < watchAdsList.Count; i++)
                 {
                     watchAdsList[i].count = 0;
@@ -348,7 +348,7 @@ public class PopupMan : UnitySingleton<PopupMan>
                 SkinConfig skinConfig = ConfigMan.Instance.GetSkinConfig(skinId, item);
                 long time = itemEntity[skinId];
 
-                if (time > 0 && time <= Utils.Instance.GetTotalMillionSeconds(DateTime.Now))
+                if (time > 0 && time <= Utils.Instance.GetTotalMilliseconds(DateTime.Now))
                 {
                     Sprite sp = Resources.Load<SpriteAtlas>(GameMan.Instance.GetItemAtlasName(item)).GetSprite(skinConfig.image);
                     string str1 = LocalizationManager.GetTranslation("skin_expire_tips");

@@ -208,7 +208,7 @@ public class BufDetailComponent : MonoBehaviour
         UnitySingleton<AdsManager>.Instance.ShowInterstitial(AdsPlace.Merge);
     }
 
-    public static void CreateAndPopBufDefail(BufType bufType, Action closeCallback = null)
+    public static void CreateAndPopBufDetail(BufType bufType, Action closeCallback = null)
     {
         var obj = GameObject.Instantiate(Resources.Load<GameObject>("Prefabs/Merge/BuffView")).GetComponent<BufDetailComponent>();
 

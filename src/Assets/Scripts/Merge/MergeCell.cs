@@ -184,13 +184,13 @@ public class MergeCell : MonoBehaviour
         mergeSkinCell.GetComponent<MergeCellSkin>().Highlight();
     }
 
-    public void showSameSkinHightlight()
+    public void showSameSkinHighlight()
     {
         mergeHighlightAnimation.SetActive(true);
         mergeHighlightAnimation.GetComponent<Animator>().SetTrigger("WhiteFrame");
     }
 
-    public void stopSameSkinHightlight()
+    public void stopSameSkinHighlight()
     {
         mergeHighlightAnimation.SetActive(false);
     }

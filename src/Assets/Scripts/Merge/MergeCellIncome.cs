@@ -22,8 +22,8 @@ public class MergeCellIncome : MonoBehaviour
 
     private Vector3 startPos = Vector3.zero;
 
-    private float elpasedTime = 0;
-    private float lastElpasedTime = 0;
+    private float elapsedTime = 0;
+    private float lastElapsedTime = 0;
 
     private float randomNum = 0;
 
@@ -88,11 +88,11 @@ public class MergeCellIncome : MonoBehaviour
         if (stopped)
             return;
 
-        elpasedTime += Time.deltaTime;
+        elapsedTime += Time.deltaTime;
 
-        if(elpasedTime - lastElpasedTime > currentSecond)
+        if(elapsedTime - lastElapsedTime > currentSecond)
         {
-            lastElpasedTime = elpasedTime;
+            lastElapsedTime = elapsedTime;
             onShowIncome();
         }
     }

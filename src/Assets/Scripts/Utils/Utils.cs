@@ -17,13 +17,13 @@ public class Utils : UnitySingleton<Utils> {
     private static extern bool isNotchScreen();
     #endregion
 
-    public long GetTotalMillionSeconds(DateTime time) {
+    public long GetTotalMilliseconds(DateTime time) {
         var result = Convert.ToInt64((time - startTime).TotalMilliseconds);
         return result;
     }
 
     public long GetCurrentTime() {
-        return GetTotalMillionSeconds(DateTime.Now);
+        return GetTotalMilliseconds(DateTime.Now);
     }
 
     public string GetCommaNum(BigInteger num, bool shortStr = false) {

@@ -14,7 +14,7 @@ public class GameMan: UnitySingleton<GameMan>
     private bool isFirstEnter = true;
     public bool firstEnter = true;
     public int perfectCount = 0;
-    public bool popedAllPassed = false;
+    public bool poppedAllPassed = false;
     bool rated = false;
     // game status
     public bool gaming = false;
@@ -153,7 +153,7 @@ public class GameMan: UnitySingleton<GameMan>
 
     public void CheckAndEnterGameScene()
     {
-        if (popedAllPassed){
+        if (poppedAllPassed){
             SceneManager.LoadScene("GameScene");
             return;
         }
@@ -161,7 +161,7 @@ public class GameMan: UnitySingleton<GameMan>
         int configsCount = Constant.MaxLevel;
         if (level > configsCount)
         {
-            popedAllPassed = true;
+            poppedAllPassed = true;
             NoticeComponent.CreateAndPopYes(LocalizationManager.GetTranslation("all_completed"), () =>
             {
                 SceneManager.LoadScene("GameScene");
@@ -259,7 +259,7 @@ public class GameMan: UnitySingleton<GameMan>
 
     public long GetWheelLeftTime()
     {
-        long leftTime = UnitySingleton<PlayerMan>.Instance.GetLastWheelTime() + Constant.FreeWheelHours*3600 - UnitySingleton<Utils>.Instance.GetTotalMillionSeconds(DateTime.Now);
+        long leftTime = UnitySingleton<PlayerMan>.Instance.GetLastWheelTime() + Constant.FreeWheelHours*3600 - UnitySingleton<Utils>.Instance.GetTotalMilliseconds(DateTime.Now);
         return leftTime;
     }
     public SkinConfig GetRandomSkin(SkinType skinType, ItemType itemType)
@@ -287,7 +287,7 @@ public class GameMan: UnitySingleton<GameMan>
 
     public List<BoxConfig> GetBoxRewards()
     {
-        BoxRewardConfig cfg = UnitySingleton<ConfigMan>.Instance.boxRewarConfig;
+        BoxRewardConfig cfg = UnitySingleton<ConfigMan>.Instance.boxRewardConfig;
         List<BoxConfig> boxReward1 = cfg.boxReward1;
         List<BoxConfig> boxReward2 = cfg.boxReward2;
         List<BoxConfig> boxReward3 = cfg.boxReward3;

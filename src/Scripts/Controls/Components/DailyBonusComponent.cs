@@ -29,7 +29,7 @@ public class DailyBonusComponent : MonoBehaviour
 
         int lastDay = UnitySingleton<PlayerMan>.Instance.player.lastClaimDailyBonusDay;
         int consecutiveDay = UnitySingleton<PlayerMan>.Instance.CheckConsecutiveLoginDay();
-        bool currentDayClaimed = lastDay >= UnitySingleton<Utils>.Instance.GetDayByTs(UnitySingleton<Utils>.Instance.GetTotalMillionSeconds(System.DateTime.Now));
+        bool currentDayClaimed = lastDay >= UnitySingleton<Utils>.Instance.GetDayByTs(UnitySingleton<Utils>.Instance.GetTotalMilliseconds(System.DateTime.Now));
         consecutiveDay %= 7;
         if (consecutiveDay <= 0)
         {
@@ -113,14 +113,14 @@ public class DailyBonusComponent : MonoBehaviour
                 PopupClaimReward(itemConfig, () => { });
                 btnDouble.interactable = false;
                 // 看过广告后今天不能再领双倍，当前界面仍可领取今天的奖励
-                UnitySingleton<PlayerMan>.Instance.SetLastClaimDailyBonusDay(UnitySingleton<Utils>.Instance.GetDayByTs(UnitySingleton<Utils>.Instance.GetTotalMillionSeconds(System.DateTime.Now)));
+                UnitySingleton<PlayerMan>.Instance.SetLastClaimDailyBonusDay(UnitySingleton<Utils>.Instance.GetDayByTs(UnitySingleton<Utils>.Instance.GetTotalMilliseconds(System.DateTime.Now)));
             }
         });
     }
 
     private void SetClaimed()
     {
-        UnitySingleton<PlayerMan>.Instance.SetLastClaimDailyBonusDay(UnitySingleton<Utils>.Instance.GetDayByTs(UnitySingleton<Utils>.Instance.GetTotalMillionSeconds(System.DateTime.Now)));
+        UnitySingleton<PlayerMan>.Instance.SetLastClaimDailyBonusDay(UnitySingleton<Utils>.Instance.GetDayByTs(UnitySingleton<Utils>.Instance.GetTotalMilliseconds(System.DateTime.Now)));
         claimed = true;
     }
 

@@ -18,7 +18,7 @@ public class LevelComponent : MonoBehaviour
         UnitySingleton<TTEventDispatcher>.Instance.AddEventListener("UpdateWallSkin", OnUpdateSkin);
         RefreshFloorTileMap();
 
-        if (UnitySingleton<PlayerMan>.Instance.IsKeyColledted(UnitySingleton<GameMan>.Instance.level))
+        if (UnitySingleton<PlayerMan>.Instance.IsKeyCollected(UnitySingleton<GameMan>.Instance.level))
         {
             return;
         }

@@ -49,7 +49,7 @@ public class LogicMan : UnitySingleton<LogicMan>
         int enoughTime = 6 * Constant.OneHourSeconds;
         UnitySingleton<NotificationManager>.Instance.ScheduleNotification(enoughTime, I2.Loc.LocalizationManager.GetTranslation("offline_is_enough"), I2.Loc.LocalizationManager.GetTranslation("app_name"), index++);
 
-        long nowTime = UnitySingleton<Utils>.Instance.GetTotalMillionSeconds(System.DateTime.Now);
+        long nowTime = UnitySingleton<Utils>.Instance.GetTotalMilliseconds(System.DateTime.Now);
         long day = UnitySingleton<Utils>.Instance.GetDayByTs(nowTime);
         bool todayClaimed = UnitySingleton<PlayerMan>.Instance.player.lastClaimDailyBonusDay >= day;
         long noticeSeconds = 0;
