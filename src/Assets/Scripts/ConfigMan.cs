@@ -494,11 +494,10 @@ public class ConfigMan : UnitySingleton<ConfigMan> {
         });
     }
 
-    private T loadConfig<T>(string config)
+    private T loadConfig<T>(string path)
     {
-        TextAsset levelFile = Resources.Load<TextAsset>(config);
-        T list = JsonConvert.DeserializeObject<T>(levelFile.text);
-        return list;
+        TextAsset configFile = Resources.Load<TextAsset>(path);
+        return JsonConvert.DeserializeObject<T>(configFile.text);
     }
 
     public int GetMaxLevel() {

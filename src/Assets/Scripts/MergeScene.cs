@@ -524,11 +524,11 @@ public class MergeScene : MonoBehaviour
 
 		List<GameObject> activeBufs = new List<GameObject>();
 		int multi = 1;
-		long buffLeftTime1 = UnitySingleton<MergeMan>.Instance.GetBufLeftTime(BufType.IncomeSpeedUp2X);
-		if (buffLeftTime1 > 0) {
+		long income2XLeftTime = UnitySingleton<MergeMan>.Instance.GetBufLeftTime(BufType.IncomeSpeedUp2X);
+		if (income2XLeftTime > 0) {
 			ndBuffMultiInfo.SetActive(true);
 			spBufMulti2XIcon.gameObject.SetActive(true);
-			lbBuffMulti.text = UnitySingleton<Utils>.Instance.GetFormatTime(buffLeftTime1);
+			lbBuffMulti.text = UnitySingleton<Utils>.Instance.GetFormatTime(income2XLeftTime);
 			ndBufMulti2X.SetActive(false);
 			lbBufMulti2X.gameObject.SetActive(false);
 			ndBufMulti4X.SetActive(true);
@@ -536,11 +536,11 @@ public class MergeScene : MonoBehaviour
 			multi = 2;
 		}
 
-		long buffLeftTime2 = UnitySingleton<MergeMan>.Instance.GetBufLeftTime(BufType.IncomeSpeedUp4X);
-		if (buffLeftTime2 > 0) {
+		long income4XLeftTime = UnitySingleton<MergeMan>.Instance.GetBufLeftTime(BufType.IncomeSpeedUp4X);
+		if (income4XLeftTime > 0) {
 			spBufMulti4XIcon.gameObject.SetActive(true);
 			ndBuffMultiInfo.SetActive(true);
-			lbBuffMulti.text = UnitySingleton<Utils>.Instance.GetFormatTime(buffLeftTime2);
+			lbBuffMulti.text = UnitySingleton<Utils>.Instance.GetFormatTime(income4XLeftTime);
 			ShowCoinsRain();
 			multi = 4;
 		} else {
@@ -550,17 +550,17 @@ public class MergeScene : MonoBehaviour
 			activeBufs.Add(ndBuffMultiInfo);
 		}
 
-		long buffLeftTime3 = UnitySingleton<MergeMan>.Instance.GetBufLeftTime(BufType.DropSpeedUp);
-		if (buffLeftTime3 > 0) {
+		long dropStormLeftTime = UnitySingleton<MergeMan>.Instance.GetBufLeftTime(BufType.DropSpeedUp);
+		if (dropStormLeftTime > 0) {
 			ndDropStormInfo.SetActive(true);
-			lbDropStorm.text = UnitySingleton<Utils>.Instance.GetFormatTime(buffLeftTime3);
+			lbDropStorm.text = UnitySingleton<Utils>.Instance.GetFormatTime(dropStormLeftTime);
 			activeBufs.Add(ndDropStormInfo);
 		}
 
-		long buffLeftTime4 = UnitySingleton<MergeMan>.Instance.GetBufLeftTime(BufType.AutoMerge);
-		if (buffLeftTime4 > 0) {
+		long autoMergeLeftTime = UnitySingleton<MergeMan>.Instance.GetBufLeftTime(BufType.AutoMerge);
+		if (autoMergeLeftTime > 0) {
 			ndAutoMergeInfo.SetActive(true);
-			lbAutoMerge.text = UnitySingleton<Utils>.Instance.GetFormatTime(buffLeftTime4);
+			lbAutoMerge.text = UnitySingleton<Utils>.Instance.GetFormatTime(autoMergeLeftTime);
 			activeBufs.Add(ndAutoMergeInfo);
 		}
 
@@ -573,15 +573,15 @@ public class MergeScene : MonoBehaviour
 
 		RefreshIncomeCoins();
 
-		long buffLeftTime5 = UnitySingleton<MergeMan>.Instance.GetBufLeftTime(BufType.IncomeAccelerate);
-		if (buffLeftTime5 > 0) {
+		long accelerateLeftTime = UnitySingleton<MergeMan>.Instance.GetBufLeftTime(BufType.IncomeAccelerate);
+		if (accelerateLeftTime > 0) {
 			multi *= 2;
 		}
 
 		lbBuffAccelerateInfo.text = string.Format(I2.Loc.LocalizationManager.GetTranslation("income_percent"), multi* 100);
 		
-		if (buffLeftTime5 > 0) {
-			lbAccelerate.text = UnitySingleton<Utils>.Instance.GetFormatTime(buffLeftTime5);
+		if (accelerateLeftTime > 0) {
+			lbAccelerate.text = UnitySingleton<Utils>.Instance.GetFormatTime(accelerateLeftTime);
 		} else {
 			lbAccelerate.text = I2.Loc.LocalizationManager.GetTranslation("accelerate_title");
 		}
@@ -601,13 +601,13 @@ public class MergeScene : MonoBehaviour
 
 	private void OnUpdateBufInfo()
 	{
-		long buffLeftTime1 = UnitySingleton<MergeMan>.Instance.GetBufLeftTime(BufType.IncomeSpeedUp4X);
-		if (buffLeftTime1 > 0) {
-			lbBuffMulti.text = UnitySingleton<Utils>.Instance.GetFormatTime(buffLeftTime1);
+		long income4XLeftTime = UnitySingleton<MergeMan>.Instance.GetBufLeftTime(BufType.IncomeSpeedUp4X);
+		if (income4XLeftTime > 0) {
+			lbBuffMulti.text = UnitySingleton<Utils>.Instance.GetFormatTime(income4XLeftTime);
 		} else {
-			long buffLeftTime2 = UnitySingleton<MergeMan>.Instance.GetBufLeftTime(BufType.IncomeSpeedUp2X);
-			if (buffLeftTime2 > 0) {
-				lbBuffMulti.text = UnitySingleton<Utils>.Instance.GetFormatTime(buffLeftTime2);
+			long income2XLeftTime = UnitySingleton<MergeMan>.Instance.GetBufLeftTime(BufType.IncomeSpeedUp2X);
+			if (income2XLeftTime > 0) {
+				lbBuffMulti.text = UnitySingleton<Utils>.Instance.GetFormatTime(income2XLeftTime);
 			} else {
 				// 需要刷新buf
 				if (ndBuffMultiInfo.activeSelf) {
@@ -616,9 +616,9 @@ public class MergeScene : MonoBehaviour
 			}
 		}
 
-		long buffLeftTime3 = UnitySingleton<MergeMan>.Instance.GetBufLeftTime(BufType.DropSpeedUp);
-		if (buffLeftTime3 > 0) {
-			lbDropStorm.text = UnitySingleton<Utils>.Instance.GetFormatTime(buffLeftTime3);
+		long dropStormLeftTime = UnitySingleton<MergeMan>.Instance.GetBufLeftTime(BufType.DropSpeedUp);
+		if (dropStormLeftTime > 0) {
+			lbDropStorm.text = UnitySingleton<Utils>.Instance.GetFormatTime(dropStormLeftTime);
 		} else {
 			// 需要刷新buf
 			if (ndDropStormInfo.activeSelf) {
@@ -626,9 +626,9 @@ public class MergeScene : MonoBehaviour
 			}
 		}
 
-		long buffLeftTime4 = UnitySingleton<MergeMan>.Instance.GetBufLeftTime(BufType.AutoMerge);
-		if (buffLeftTime4 > 0) {
-			lbAutoMerge.text = UnitySingleton<Utils>.Instance.GetFormatTime(buffLeftTime4);
+		long autoMergeLeftTime = UnitySingleton<MergeMan>.Instance.GetBufLeftTime(BufType.AutoMerge);
+		if (autoMergeLeftTime > 0) {
+			lbAutoMerge.text = UnitySingleton<Utils>.Instance.GetFormatTime(autoMergeLeftTime);
 		} else {
 			// 需要刷新buf
 			if (ndAutoMergeInfo.activeSelf) {
@@ -904,9 +904,9 @@ public class MergeScene : MonoBehaviour
 	{
 		for (int i = 0; i < slotList.Count; i++) {
 			GameObject slot = slotList[i];
-			int emptySlotId = slot.GetComponent<MergeCell>().getSlotId();
-			SlotData emptySlotData = UnitySingleton<MergeMan>.Instance.GetSlotData(emptySlotId);
-			if (emptySlotData.skinId == skinId && emptySlotId != slotId) {
+			int otherSlotId = slot.GetComponent<MergeCell>().getSlotId();
+			SlotData otherSlotData = UnitySingleton<MergeMan>.Instance.GetSlotData(otherSlotId);
+			if (otherSlotData.skinId == skinId && otherSlotId != slotId) {
 				slot.GetComponent<MergeCell>().showSameSkinHighlight();
 			}
 		}
@@ -1205,7 +1205,7 @@ public class MergeScene : MonoBehaviour
 			if (rewarded) {
 				ItemConfig item = new ItemConfig();
 				item.type = ItemType.DIAMOND;
-				item.count = 30;
+				item.count = Constant.WatchAdsDiamonds;
 				item.image = "diamond";
 				UnitySingleton<StoreMan>.Instance.PopupRewardItemDlg(item, "none");
 			}
@@ -1219,7 +1219,7 @@ public class MergeScene : MonoBehaviour
 			if (rewarded) {
 				ItemConfig item = new ItemConfig();
 				item.type = ItemType.COINS;
-				item.count = 300 * UnitySingleton<MergeMan>.Instance.GetBaseIncomeCoins();
+				item.count = Constant.WatchAdsCoinsMulti * UnitySingleton<MergeMan>.Instance.GetBaseIncomeCoins();
 				item.image = "icon_coin_3";
 				UnitySingleton<StoreMan>.Instance.PopupRewardItemDlg(item, "none");
 			}

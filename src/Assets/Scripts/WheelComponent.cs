@@ -40,12 +40,12 @@ public class WheelComponent : MonoBehaviour
         wheelSpinTime = 0;
     }
 
-    public void InitWith(WheelType w, Action s, Action<bool> c)
+    public void InitWith(WheelType type, Action onStart, Action<bool> onClose)
     {
-        wheelType = w;
-        startWheelCallback = s;
-        closeCallback = c;
-        switch (w) {
+        wheelType = type;
+        startWheelCallback = onStart;
+        closeCallback = onClose;
+        switch (type) {
             case WheelType.BOX:
             case WheelType.DAILY_BONUS:
             case WheelType.NORMAL:
@@ -66,7 +66,7 @@ public class WheelComponent : MonoBehaviour
         GameObject wheelGO = new GameObject("wheel");
         wheelGO.transform.SetParent(transform);
         this.wheel = wheelGO.AddComponent<Wheel>();
-        this.wheel.InitWith(ndWheel, 60);
+        this.wheel.InitWith(ndWheel, WHEEL_ITEM_ANGLE);
 
         StartWheel();
     }
@@ -196,12 +196,12 @@ public class WheelComponent : MonoBehaviour
     WheelConfig GetRandomWheel()
     {
         List<WheelConfig> configList = wheelList;
-        int sum = UnityEngine.Random.Range(0, 100);
-        Debug.Log("randomNum:" + sum);
+        int randomNum = UnityEngine.Random.Range(0, 100);
+        Debug.Log("randomNum:" + randomNum);
         int total = 0;
         for (int i = 0; i < configList.Count; i++)
         {
-            if (total + configList[i].probability > sum)
+            if (total + configList[i].probability > randomNum)
             {
                 return configList[i];
             }
@@ -285,11 +285,11 @@ public class WheelComponent : MonoBehaviour
         }
     }
 
-    public static void CreateAndPop(WheelType w, Action s, Action<bool> c)
+    public static void CreateAndPop(WheelType type, Action onStart, Action<bool> onClose)
     {
         GameObject go = GameObject.Instantiate(Resources.Load<GameObject>("Prefabs/WheelView"));
-        WheelComponent c1 = go.GetComponent<WheelComponent>();
-        c1.InitWith(w, s, c);
-        c1.Popup();
+        WheelComponent component = go.GetComponent<WheelComponent>();
+        component.InitWith(type, onStart, onClose);
+        component.Popup();
     }
 }

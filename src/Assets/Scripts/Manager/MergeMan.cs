@@ -33,8 +33,8 @@ public class MergeMan : UnitySingleton<MergeMan> {
         stopped = true;
     }
 
-    public void SetInMergeScene(bool i) {
-        inMergeScene = i;
+    public void SetInMergeScene(bool value) {
+        inMergeScene = value;
     }
 
     public string GetBufLogName(BufType type) {
@@ -115,9 +115,9 @@ public class MergeMan : UnitySingleton<MergeMan> {
         var isChanged = false;
         var bufData = GetMergeStorageData().bufData;
 
-        foreach (var pair in bufData.Values) {
-            if (!pair.stopped && pair.bufTime > 0) {
-                pair.bufTime -= 1;
+        foreach (var data in bufData.Values) {
+            if (!data.stopped && data.bufTime > 0) {
+                data.bufTime -= 1;
                 isChanged = true;
             }
         }
@@ -164,11 +164,11 @@ public class MergeMan : UnitySingleton<MergeMan> {
         };
     }
 
-    public void AddDropBoxQueue(int skinId, DropBoxLevel DropBoxLevel) {
+    public void AddDropBoxQueue(int skinId, DropBoxLevel dropBoxLevel) {
         var mergeData = GetMergeStorageData();
         var data = new DropBoxData();
         data.skinId = skinId;
-        data.dropBoxLevel = DropBoxLevel;
+        data.dropBoxLevel = dropBoxLevel;
         mergeData.dropBoxList.Add(data);
         FlushMergeStorageData();
     }
@@ -253,8 +253,8 @@ public class MergeMan : UnitySingleton<MergeMan> {
         if (isUpgrade) {
             slotData.dropEndTime = -2f;
 
-            UpgradeSkinComponent.CreateAndPop(slotData.dropSkinId, upgradedToSkinId, (u) => {
-                if (u) {
+            UpgradeSkinComponent.CreateAndPop(slotData.dropSkinId, upgradedToSkinId, (upgraded) => {
+                if (upgraded) {
                     this.UpgradeSlotSkin(slotId, slotData.dropSkinId, upgradedToSkinId);
                 }
                 else {
@@ -367,11 +367,10 @@ public class MergeMan : UnitySingleton<MergeMan> {
     }
 
     public void WatchAdsUseBuf(BufType bufType, string name, Action callback) {
-        var self = this;
         UnitySingleton<StoreMan>.Instance.CheckAndShowRewardVideo(name, (watched) => {
             if (watched) {
-                self.UseBuf(bufType);
-                self.LogUseBuf(bufType, ItemLogType.WatchAds);
+                this.UseBuf(bufType);
+                this.LogUseBuf(bufType, ItemLogType.WatchAds);
 
                 if (callback != null) {
                     callback();
@@ -387,10 +386,9 @@ public class MergeMan : UnitySingleton<MergeMan> {
     }
 
     public void WatchAdsMultiCoins(BigInteger coins, Action callback) {
-        var self = this;
         UnitySingleton<StoreMan>.Instance.CheckAndShowRewardVideo("offline_multi", (watched) => {
             if (watched) {
-                self.MultiOfflineCoins(coins, 3);
+                this.MultiOfflineCoins(coins, 3);
 
                 var dict = new Dictionary<string, string>();
                 dict.Add("type", ItemLogType.WatchAds.ToString());
@@ -597,8 +595,7 @@ public class MergeMan : UnitySingleton<MergeMan> {
 
         foreach (var slotData in GetMergeStorageData().slotData.Values) {
             if (slotData.skinId > 0) {
-                var skinId = slotData.skinId;
-                var skinConfig = GetSkinConfig(skinId);
+                var skinConfig = GetSkinConfig(slotData.skinId);
 
                 if (skinConfig != null) {
                     sum += skinConfig.GetRealIncomeCoins();
@@ -663,8 +660,8 @@ public class MergeMan : UnitySingleton<MergeMan> {
     public void OnUpdateMaxSkinId(int maxSkinId) {
         GetMergeStorageData().unlockedMaxSkinId = maxSkinId;
 
-        var slotConfig = GetSkinConfig(maxSkinId);
-        if (slotConfig.unlockSlot) {
+        var maxSkinConfig = GetSkinConfig(maxSkinId);
+        if (maxSkinConfig.unlockSlot) {
             GetMergeStorageData().openSlotCount += 1;
 
             var slotData = GetSlotData(GetMergeStorageData().openSlotCount);
@@ -684,9 +681,9 @@ public class MergeMan : UnitySingleton<MergeMan> {
             UnitySingleton<PlayerMan>.Instance.SetCurrentSkinId(maxSkinId, ItemType.SKIN, false);
 
             var skinConfig = GetSkinConfig(maxSkinId);
-            this.PopupNewSkin(skinConfig, slotConfig.unlockSlot);
+            this.PopupNewSkin(skinConfig, maxSkinConfig.unlockSlot);
 
-            if (slotConfig.unlockSlot) {
+            if (maxSkinConfig.unlockSlot) {
                 // 通知刷新
                 UnitySingleton<TTEventDispatcher>.Instance.DispatchEvent(Constant.REFRESH_SLOTS, null);
             }
@@ -698,9 +695,9 @@ public class MergeMan : UnitySingleton<MergeMan> {
             UnitySingleton<TTEventDispatcher>.Instance.DispatchEvent("UpdateSkin", null);
             UnitySingleton<TTEventDispatcher>.Instance.DispatchEvent(Constant.MAX_SKIN_UPDATED, null);
             if (unlockSlot) {
-                var maxSkinSf = Resources.Load<SpriteAtlas>("UI").GetSprite("soil");
+                var soilSprite = Resources.Load<SpriteAtlas>("UI").GetSprite("soil");
                 var text = LocalizationManager.GetTranslation("unlock_new_slot");
-                GetItemComponent.CreateAndPop(maxSkinSf, text, null);
+                GetItemComponent.CreateAndPop(soilSprite, text, null);
             }
         });
     }
@@ -972,8 +969,7 @@ public class MergeMan : UnitySingleton<MergeMan> {
         var slotData = GetSlotData(slotId);
 
         if (slotData.skinId > 0) {
-            var skinId = slotData.skinId;
-            var realInitCoins = GetSkinConfig(skinId).GetRealInitCoins();
+            var realInitCoins = GetSkinConfig(slotData.skinId).GetRealInitCoins();
 
             UnitySingleton<PlayerMan>.Instance.AddCoins(realInitCoins / 2, "delete_skin");
             PlayAddCoinsAudio();
@@ -995,8 +991,8 @@ public class MergeMan : UnitySingleton<MergeMan> {
     /// </summary>
     /// <returns>The drop skin identifier.</returns>
     public int GetDropSkinId() {
-        var minSkinId = GetMergeStorageData().unlockedMaxSkinId;
-        return GetSkinConfig(minSkinId).dropLevel;
+        var unlockedMaxSkinId = GetMergeStorageData().unlockedMaxSkinId;
+        return GetSkinConfig(unlockedMaxSkinId).dropLevel;
     }
 
     /// <summary>
@@ -1006,16 +1002,14 @@ public class MergeMan : UnitySingleton<MergeMan> {
         var slotData = GetSlotData(slotId);
 
         if (slotData.skinId > 0) {
-            var skinId = slotData.skinId;
-            return GetSkinConfig(skinId).GetRealIncomeCoins() * GetCoinsMulti() * GetCoinsAccelerate();
+            return GetSkinConfig(slotData.skinId).GetRealIncomeCoins() * GetCoinsMulti() * GetCoinsAccelerate();
         }
 
         return 0;
     }
 
     public BigInteger GetIncomeCoinsWithSkin(int skinId) {
-        var skinConfig = GetSkinConfig(skinId);
-        return GetIncomeCoinsWithSkinCfg(skinConfig);
+        return GetIncomeCoinsWithSkinCfg(GetSkinConfig(skinId));
     }
 
     public BigInteger GetIncomeCoinsWithSkinCfg(MergeSkinConfig skinConfig) {
@@ -1190,36 +1184,36 @@ public class MergeMan : UnitySingleton<MergeMan> {
             return 0;
         }
 
-        var lastLeaveTime = UnitySingleton<Utils>.Instance.GetTotalMilliseconds(DateTime.Now) - UnitySingleton<PlayerMan>.Instance.player.lastLeaveTime;
-        var lastLeaveSec = (long)(lastLeaveTime / 1000);
-        if (lastLeaveSec < 60) {
+        var offlineMillis = UnitySingleton<Utils>.Instance.GetTotalMilliseconds(DateTime.Now) - UnitySingleton<PlayerMan>.Instance.player.lastLeaveTime;
+        var offlineSeconds = offlineMillis / 1000;
+        if (offlineSeconds < 60) {
             return 0;
         }
 
         var incomeCoins = GetBaseIncomeCoins();
-        var hour = 1f * lastLeaveSec / 3600f;
+        var hour = 1f * offlineSeconds / Constant.OneHourSeconds;
 
         double ratioInSec = 0;
         if (hour >= 6f) {
             ratioInSec = 5760.00048828125;
         }
         else if (hour >= 5f) {
-            ratioInSec = 5400d + (hour - 5f) * 3600f * 0.1;
+            ratioInSec = 5400d + (hour - 5f) * Constant.OneHourSeconds * 0.1;
         }
         else if (hour >= 4f) {
-            ratioInSec = 5040d + (hour - 4f) * 3600f * 0.1;
+            ratioInSec = 5040d + (hour - 4f) * Constant.OneHourSeconds * 0.1;
         }
         else if (hour >= 3f) {
-            ratioInSec = 4320d + (hour - 3f) * 3600f * 0.2;
+            ratioInSec = 4320d + (hour - 3f) * Constant.OneHourSeconds * 0.2;
         }
         else if (hour >= 2f) {
-            ratioInSec = 3240d + (hour - 2f) * 3600f * 0.3;
+            ratioInSec = 3240d + (hour - 2f) * Constant.OneHourSeconds * 0.3;
         }
         else if (hour >= 1f) {
-            ratioInSec = 1800d + (hour - 1f) * 3600f * 0.4;
+            ratioInSec = 1800d + (hour - 1f) * Constant.OneHourSeconds * 0.4;
         }
         else { 
-            ratioInSec = hour * 3600f * 0.5;
+            ratioInSec = hour * Constant.OneHourSeconds * 0.5;
         }
 
         return incomeCoins * new BigInteger(ratioInSec * 1000) / 1000;

@@ -210,19 +210,19 @@ public class BufDetailComponent : MonoBehaviour
 
     public static void CreateAndPopBufDetail(BufType bufType, Action closeCallback = null)
     {
-        var obj = GameObject.Instantiate(Resources.Load<GameObject>("Prefabs/Merge/BuffView")).GetComponent<BufDetailComponent>();
+        var comp = GameObject.Instantiate(Resources.Load<GameObject>("Prefabs/Merge/BuffView")).GetComponent<BufDetailComponent>();
 
-        obj.InitWith(bufType, closeCallback);
+        comp.InitWith(bufType, closeCallback);
 
-        obj.Popup();
+        comp.Popup();
     }
 
-    public static void CreateAndPopBufReward(BufBonusConfig bufData, bool isFree, Action closeAction)
+    public static void CreateAndPopBufReward(BufBonusConfig bufBonus, bool isFree, Action closeAction)
     {
-        var obj = GameObject.Instantiate(Resources.Load<GameObject>("Prefabs/Merge/BuffView")).GetComponent<BufDetailComponent>();
+        var comp = GameObject.Instantiate(Resources.Load<GameObject>("Prefabs/Merge/BuffView")).GetComponent<BufDetailComponent>();
 
-        obj.InitWithBufBonus(bufData, isFree, closeAction);
+        comp.InitWithBufBonus(bufBonus, isFree, closeAction);
 
-        obj.Popup();
+        comp.Popup();
     }
 }

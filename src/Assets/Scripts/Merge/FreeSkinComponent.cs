@@ -26,13 +26,12 @@ public class FreeSkinComponent : MonoBehaviour
     {
         UnitySingleton<AudioPlayer>.Instance.PlayEffectByKey("button");
 
-        var _this = this;
         UnitySingleton<StoreMan>.Instance.CheckAndShowRewardVideo("purchase_free_skin", (watched) =>
         {
             if (watched)
             {
-                _this.purchased = true;
-                _this.Close();
+                this.purchased = true;
+                this.Close();
             }
         });
     }

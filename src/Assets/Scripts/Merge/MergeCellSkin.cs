@@ -95,9 +95,9 @@ public class MergeCellSkin : MonoBehaviour
         mergeAnimationing = true;
         ndSkinAnim.active = true;
         spSkin.gameObject.active = false;
-        var skinCfg = UnitySingleton<MergeMan>.Instance.GetSlotData(slotId);
-        UnitySingleton<Utils>.Instance.UpdateSkin(spSkinAnim1, skinCfg.skinId - 1);
-        UnitySingleton<Utils>.Instance.UpdateSkin(spSkinAnim2, skinCfg.skinId - 1);
+        var slotData = UnitySingleton<MergeMan>.Instance.GetSlotData(slotId);
+        UnitySingleton<Utils>.Instance.UpdateSkin(spSkinAnim1, slotData.skinId - 1);
+        UnitySingleton<Utils>.Instance.UpdateSkin(spSkinAnim2, slotData.skinId - 1);
 
 
         var twAnim1 = spSkinAnim1.gameObject.GetComponent<GiftData>().sequence;

@@ -29,9 +29,9 @@ public class UpgradeSkinComponent : MonoBehaviour
         UnitySingleton<Utils>.Instance.UpdateSkin(spToSkin, toSkinId);
 
       MergeSkinConfig fromConfig = UnitySingleton<MergeMan>.Instance.GetSkinConfig(this.fromSkinId);
-      MergeSkinConfig ToConfig = UnitySingleton<MergeMan>.Instance.GetSkinConfig(this.toSkinId);
+      MergeSkinConfig toConfig = UnitySingleton<MergeMan>.Instance.GetSkinConfig(this.toSkinId);
       lbFromSkinLevel.text = "LV." + fromSkinId + " " + fromConfig.GetName();
-      lbToSkinLevel.text = "LV." + toSkinId + " " + ToConfig.GetName();
+      lbToSkinLevel.text = "LV." + toSkinId + " " + toConfig.GetName();
 
         var param = new Dictionary<string, string>();
         param.Add("type", ItemLogType.Open + "");
@@ -44,7 +44,6 @@ public class UpgradeSkinComponent : MonoBehaviour
     {
         UnitySingleton<AudioPlayer>.Instance.PlayEffectByKey("button");
 
-        var _this = this;
         UnitySingleton<StoreMan>.Instance.CheckAndShowRewardVideo("upgrade_slot_skin", (watched) =>
         {
             if (watched)
@@ -53,8 +52,8 @@ public class UpgradeSkinComponent : MonoBehaviour
                 param.Add("type", ItemLogType.WatchAds + "");
                 UnitySingleton<AnalyseManager>.Instance.TrackEvent("Upgrade", param);
 
-                _this.upgraded = true;
-                _this.Close();
+                this.upgraded = true;
+                this.Close();
             }
         });
     }
