@@ -30,7 +30,7 @@ public class GameView : MonoBehaviour
     public GameObject levelContainer;
     public Rigidbody2D mCameraBody;
     public Rigidbody2D background;
-    private GameObject gameView;
+    private GameObject levelObject;
     private Rigidbody2D birdRigidBody;
     private GameObject bird;
     private GameObject success;
@@ -215,7 +215,7 @@ public class GameView : MonoBehaviour
         this.levelComponent = component;
         this.bird = component.bird;
         birdRigidBody = this.bird.GetComponent<Rigidbody2D>();
-        this.gameView = levelObject;
+        this.levelObject = levelObject;
         this.success = component.success;
         birdStartPosition = this.bird.transform.position;
         totalDistance = component.GetSuccessPosition().x - birdStartPosition.x;
@@ -251,7 +251,7 @@ public class GameView : MonoBehaviour
     }
 
     float GetLevelProgress() {
-        return (float)System.Math.Max(0, System.Math.Min(1, ((bird.transform.position.x - birdStartPosition.x) / totalDistance)));
+        return System.Math.Max(0, System.Math.Min(1, ((bird.transform.position.x - birdStartPosition.x) / totalDistance)));
     }
 
     void UpdateEgg() {
@@ -321,7 +321,7 @@ public class GameView : MonoBehaviour
             birdRigidBody.velocity = new Vector2(0, birdRigidBody.velocity.y);
         }
         this.bird.GetComponent<BirdComponent>().SwitchDead();
-        Sequence sq = DOTween.Sequence().Append(mCameraBody.gameObject.transform.DORotate(new Vector3(0, 0, 3), 0.05f)).Append(mCameraBody.gameObject.transform.DORotate(new Vector3(0, 0, -3), 0.10f)).Append(mCameraBody.gameObject.transform.DORotate(new Vector3(0, 0, 0), 0.05f));
+        DOTween.Sequence().Append(mCameraBody.gameObject.transform.DORotate(new Vector3(0, 0, 3), 0.05f)).Append(mCameraBody.gameObject.transform.DORotate(new Vector3(0, 0, -3), 0.10f)).Append(mCameraBody.gameObject.transform.DORotate(new Vector3(0, 0, 0), 0.05f));
         Vector3 birdPosition = bird.transform.position;
         UnitySingleton<PlayerMan>.Instance.AddDiePosition(birdPosition);   
         StartCoroutine(DelayFail(birdPosition));
@@ -544,26 +544,26 @@ public class GameView : MonoBehaviour
             return;
         }
         lastGenerateBulletTime = invincibleTime;
-		GameObject eggObj = Resources.Load<GameObject>("Prefabs/Bullet");
-		GameObject levelObject = Instantiate(eggObj, bird.transform.position + new Vector3(1, 0, 0), Quaternion.identity);
-        levelObject.transform.SetParent(bird.transform.parent);
-        Rigidbody2D rb2d = levelObject.GetComponent<Rigidbody2D>();
+		GameObject bulletPrefab = Resources.Load<GameObject>("Prefabs/Bullet");
+		GameObject bullet = Instantiate(bulletPrefab, bird.transform.position + new Vector3(1, 0, 0), Quaternion.identity);
+        bullet.transform.SetParent(bird.transform.parent);
+        Rigidbody2D rb2d = bullet.GetComponent<Rigidbody2D>();
         rb2d.velocity = AcceSpeed * 3;
         DOTween.Sequence().AppendInterval(0.41f).AppendCallback(()=> {
-            Destroy(levelObject);
+            Destroy(bullet);
         });
     }
 
     public void ShowPerfect() {
-		GameObject eggObj = Resources.Load<GameObject>("Prefabs/PerfectView");
-		GameObject levelObject = Instantiate(eggObj, new Vector3(bird.transform.position.x + 4, 10, 0), Quaternion.identity);
-        levelObject.transform.SetParent(bird.transform.parent);
-        Rigidbody2D rb2d = levelObject.GetComponent<Rigidbody2D>();
+		GameObject perfectPrefab = Resources.Load<GameObject>("Prefabs/PerfectView");
+		GameObject perfectView = Instantiate(perfectPrefab, new Vector3(bird.transform.position.x + 4, 10, 0), Quaternion.identity);
+        perfectView.transform.SetParent(bird.transform.parent);
+        Rigidbody2D rb2d = perfectView.GetComponent<Rigidbody2D>();
         rb2d.velocity = GetCurrentSpeed();
-        perfectList.Add(levelObject);
+        perfectList.Add(perfectView);
         DOTween.Sequence().AppendInterval(0.7f).AppendCallback(()=> {
-        	perfectList.Remove(levelObject);
-            Destroy(levelObject);
+        	perfectList.Remove(perfectView);
+            Destroy(perfectView);
         });
     }
 

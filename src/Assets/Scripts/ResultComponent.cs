@@ -35,9 +35,9 @@ public class ResultComponent : MonoBehaviour
     private SkinConfig randomSkinConfig;
     private ItemType randomItemType;
     
-    public void InitWith(bool success, System.Action c)
+    public void InitWith(bool success, System.Action continueCallback)
     {
-        continueAction = c;
+        continueAction = continueCallback;
         UnitySingleton<AudioPlayer>.Instance.VibrateShort();
 
         successView.SetActive(false);
@@ -233,7 +233,7 @@ public class ResultComponent : MonoBehaviour
     public void ShowClaimAnim(int rewardDiamonds, System.Action endAction)
     {
         var prefab = Resources.Load<GameObject>("Prefabs/DiamondView");
-        UnitySingleton<EffectMan>.Instance.Play(0, prefab,
+        UnitySingleton<EffectMan>.Instance.Play(EffectType.DAILY_COINS, prefab,
             startEffect.transform.position, endEffect.transform.position, 10, (num) =>
             {
                 if (num == 0)

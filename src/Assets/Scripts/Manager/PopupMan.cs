@@ -201,10 +201,10 @@ public class PopupMan : UnitySingleton<PopupMan>
 
         Sprite sp = Resources.Load<SpriteAtlas>("UI").GetSprite("box");
 
-        string str1 = "";
-        string str2 = LocalizationManager.GetTranslation("free_title");
+        string desc = "";
+        string buttonDesc = LocalizationManager.GetTranslation("free_title");
 
-        GetItemComponent.CreateAndPopWatchAds(sp, str1, str2, 1.5f, "open_box", (claimed) =>
+        GetItemComponent.CreateAndPopWatchAds(sp, desc, buttonDesc, 1.5f, "open_box", (claimed) =>
         {
             if (claimed)
             {
@@ -234,10 +234,10 @@ public class PopupMan : UnitySingleton<PopupMan>
 
         Sprite sp = Resources.Load<SpriteAtlas>("UI").GetSprite("card_icon");
 
-        string str1 = "";
-        string str2 = LocalizationManager.GetTranslation("open_title");
+        string desc = "";
+        string buttonDesc = LocalizationManager.GetTranslation("open_title");
 
-        GetItemComponent.CreateAndPopWatchAds(sp, str1, str2, 1f, "flop_card", (claimed) =>
+        GetItemComponent.CreateAndPopWatchAds(sp, desc, buttonDesc, 1f, "flop_card", (claimed) =>
         {
             if (claimed)
             {
@@ -311,9 +311,9 @@ public class PopupMan : UnitySingleton<PopupMan>
         if (skinCfg != null)
         {
             Sprite sp = Resources.Load<SpriteAtlas>(GameMan.Instance.GetItemAtlasName(itemType)).GetSprite(skinCfg.image);
-            string str1 = LocalizationManager.GetTranslation("limit_skin_title");
-            string str2 = LocalizationManager.GetTranslation("free_title");
-            GetItemComponent.CreateAndPopWatchAds(sp, str1, str2, 1f, "pass_free_skin", (claimed) =>
+            string desc = LocalizationManager.GetTranslation("limit_skin_title");
+            string buttonDesc = LocalizationManager.GetTranslation("free_title");
+            GetItemComponent.CreateAndPopWatchAds(sp, desc, buttonDesc, 1f, "pass_free_skin", (claimed) =>
             {
                 if (claimed)
                 {
@@ -351,9 +351,9 @@ public class PopupMan : UnitySingleton<PopupMan>
                 if (time > 0 && time <= Utils.Instance.GetTotalMilliseconds(DateTime.Now))
                 {
                     Sprite sp = Resources.Load<SpriteAtlas>(GameMan.Instance.GetItemAtlasName(item)).GetSprite(skinConfig.image);
-                    string str1 = LocalizationManager.GetTranslation("skin_expire_tips");
-                    string str2 = LocalizationManager.GetTranslation("forever_title");
-                    GetItemComponent.CreateAndPopWatchAds(sp, str1, str2, 1f, "expire_skin", (claimed) =>
+                    string desc = LocalizationManager.GetTranslation("skin_expire_tips");
+                    string buttonDesc = LocalizationManager.GetTranslation("forever_title");
+                    GetItemComponent.CreateAndPopWatchAds(sp, desc, buttonDesc, 1f, "expire_skin", (claimed) =>
                     {
                         if (claimed)
                         {

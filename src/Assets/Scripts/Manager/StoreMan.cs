@@ -98,9 +98,9 @@ public class StoreMan : UnitySingleton<StoreMan>, IAdListener
 
             //解锁默认奖品
             Sprite icon = Resources.Load<SpriteAtlas>("UI").GetSprite("diamond");
-            GetItemComponent.CreateAndPop(icon, "+" + 30, (w) =>
+            GetItemComponent.CreateAndPop(icon, "+" + Constant.WatchAdsDiamonds, (w) =>
             {
-                PlayerMan.Instance.AddDiamonds(30, "reward_video_" + rewardVideoName,"none",0);
+                PlayerMan.Instance.AddDiamonds(Constant.WatchAdsDiamonds, "reward_video_" + rewardVideoName,"none",0);
             });
         }
     }
@@ -197,9 +197,9 @@ public class StoreMan : UnitySingleton<StoreMan>, IAdListener
     {
         int diamondsCount = GameMan.Instance.GetDiamondsMulti();
 
-        CheckAndShowRewardVideo(name, (w) => {
+        CheckAndShowRewardVideo(name, (rewarded) => {
 
-            if (w)
+            if (rewarded)
             {
                 ItemConfig itemCfg = new ItemConfig();
                 itemCfg.count = diamondsCount;
@@ -226,9 +226,9 @@ public class StoreMan : UnitySingleton<StoreMan>, IAdListener
     public void CheckAndGetRandomMulti(string name, Action<int> callback)
     {
         int multi = GameMan.Instance.GetPassWinMulti();
-        CheckAndShowRewardVideo(name, (w) => {
+        CheckAndShowRewardVideo(name, (rewarded) => {
 
-            if (w)
+            if (rewarded)
             {
                 LuckySpinComponent.CreateAndPop(multi, Constant.MultiClaimRange, () =>
                 {

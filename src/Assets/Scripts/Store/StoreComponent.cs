@@ -148,7 +148,7 @@ public class StoreComponent : MonoBehaviour
         currentWallPageIndex = 0;
         currentWallSkinPageView = wallSkinPageViews[0];
 
-        lbFreeDiamonds.text = "+" + 30;
+        lbFreeDiamonds.text = "+" + Constant.WatchAdsDiamonds;
 
         SetCurrentTab(type);
         OnUpdateBottomButton();

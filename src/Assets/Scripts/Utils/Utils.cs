@@ -18,8 +18,7 @@ public class Utils : UnitySingleton<Utils> {
     #endregion
 
     public long GetTotalMilliseconds(DateTime time) {
-        var result = Convert.ToInt64((time - startTime).TotalMilliseconds);
-        return result;
+        return Convert.ToInt64((time - startTime).TotalMilliseconds);
     }
 
     public long GetCurrentTime() {
@@ -65,9 +64,8 @@ public class Utils : UnitySingleton<Utils> {
         return s;
     }
     public Sprite GetSpriteFrame(string atlasName, string spriteFrameName) {
-        var wallAtlas = Resources.Load<UnityEngine.U2D.SpriteAtlas>(atlasName);
-        var s = wallAtlas.GetSprite(spriteFrameName);
-        return s;
+        var atlas = Resources.Load<UnityEngine.U2D.SpriteAtlas>(atlasName);
+        return atlas.GetSprite(spriteFrameName);
     }
 
     /**
@@ -81,9 +79,9 @@ public class Utils : UnitySingleton<Utils> {
         if (timeSec < 0) {
             timeSec = 0;
         }
-        long h = (long)timeSec / 3600;
-        long m = ((long)timeSec - h * 3600) / 60;
-        long s = (long)timeSec - h * 3600 - m * 60;
+        long h = timeSec / Constant.OneHourSeconds;
+        long m = (timeSec - h * Constant.OneHourSeconds) / 60;
+        long s = timeSec - h * Constant.OneHourSeconds - m * 60;
 
         if (h <= 0 && m <= 0) {
             return "00:" + GetTwoDigit(s);

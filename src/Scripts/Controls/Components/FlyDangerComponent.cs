@@ -4,8 +4,8 @@ using System;
 
 public class FlyerDangerInfo : ITTEventData {
     public Vector3 worldPosition;
-    public FlyerDangerInfo(Vector3 x) {
-        worldPosition = x;
+    public FlyerDangerInfo(Vector3 position) {
+        worldPosition = position;
     }
 }
 

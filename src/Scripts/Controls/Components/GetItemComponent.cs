@@ -87,12 +87,12 @@ public class GetItemComponent : MonoBehaviour
         UnitySingleton<AdsManager>.Instance.ShowInterstitial(AdsPlace.Merge);
     }
 
-    public static void CreateAndPop(Sprite sprite, string count, System.Action<bool> endAction)
+    public static void CreateAndPop(Sprite sprite, string desc, System.Action<bool> endAction)
     {
         var prefab = Resources.Load<GameObject>("Prefabs/GetItemView");
         var go = Object.Instantiate(prefab);
         var component = go.GetComponent<GetItemComponent>();
-        component.InitWith(sprite, count, endAction);
+        component.InitWith(sprite, desc, endAction);
         component.Popup();
     }
 

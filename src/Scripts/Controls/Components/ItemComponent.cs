@@ -10,7 +10,7 @@ public class ItemComponent : MonoBehaviour
 
     private void Start()
     {
-        lblCostDiamond.text = "" + 20;
+        lblCostDiamond.text = "" + Constant.ItemCostDiamonds;
         OnUpdateItem(null);
 
         UnitySingleton<TTEventDispatcher>.Instance.AddEventListener("UpdateItem", OnUpdateItem);

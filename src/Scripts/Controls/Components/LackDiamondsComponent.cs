@@ -12,7 +12,7 @@ public class LackDiamondsComponent : MonoBehaviour
     public void InitWith(System.Action action)
     {
         UnitySingleton<AudioPlayer>.Instance.PlayEffectByKey("warning");
-        diamondText.text = "+" + 30;
+        diamondText.text = "+" + Constant.WatchAdsDiamonds;
         endAction = action;
     }
 

@@ -13,10 +13,10 @@ public class LuckySpinComponent : MonoBehaviour
     private int spinCount = 0;
     private int[] range;
 
-    public void InitWith(int multi, int[] r, System.Action endCallback)
+    public void InitWith(int multi, int[] multiRange, System.Action endCallback)
     {
         multiNum = multi;
-        range = r;
+        range = multiRange;
         randomEndCallback = endCallback;
         StartSpinAnim();
     }
