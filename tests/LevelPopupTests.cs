@@ -6,7 +6,7 @@ using System.Numerics;
 using Xunit;
 using Object = UnityEngine.Object;
 
-/// <summary>Jobs 27-31: result gifts, pass popups, key chest, card flip, skin store; and the rules they rest on.</summary>
+/// <summary>Result gifts, pass popups, key chest, card flip, skin store; and the rules they rest on.</summary>
 public class LevelPopupTests
 {
     private const string Win = "contact Finish bird";

@@ -2,7 +2,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Jobs 23-26: the level game (GameScene): play, pause, win, lose; and the rules they rest on.</summary>
+/// <summary>The level game (GameScene): play, pause, win, lose; and the rules they rest on.</summary>
 public class LevelTests
 {
     // a saved, guided player at that level enters GameScene from the board

@@ -4,7 +4,7 @@ using Entity;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Jobs 7-13: the merge board (MergeScene), and the MergeMan rules they rest on.</summary>
+/// <summary>The merge board (MergeScene), and the MergeMan rules they rest on.</summary>
 public class MergeBoardTests
 {
     private static MergeMan Man { get { return UnitySingleton<MergeMan>.Instance; } }

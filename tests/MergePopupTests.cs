@@ -6,7 +6,7 @@ using Newtonsoft.Json;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Jobs 14-22 on the board: skin shop, offline earnings, fly gift, free rewards, guides, settings, back key,
+/// <summary>The board's skin shop, offline earnings, fly gift, free rewards, guides, settings, back key,
 /// auto popups and the daily bonus.</summary>
 public class MergePopupTests
 {

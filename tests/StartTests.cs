@@ -7,7 +7,7 @@ using Entity;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Jobs 1-6: start, progress, server config, background, texts, ads.</summary>
+/// <summary>Start, progress, server config, background, texts, ads.</summary>
 public class StartTests
 {
     [Fact]

@@ -6,15 +6,15 @@ using UnityEngine.U2D;
 public class BirdComponent : MonoBehaviour
 {
     public SpriteRenderer sprite;
-    float PROGRESS_WIDTH = 1;
+    float progressWidth = 1;
     public GameObject progress;
     public SpriteRenderer topProgress;
-    List<Sprite> spriteAtlases = new List<Sprite> { };
+    List<Sprite> skinFrames = new List<Sprite> { };
     void Start()
     {
         UnitySingleton<TTEventDispatcher>.Instance.AddEventListener("UpdateSkin", OnUpdateSkin);
         progress.SetActive(false);
-        PROGRESS_WIDTH = topProgress.size.x;
+        progressWidth = topProgress.size.x;
         OnUpdateSkin(null);
         animating = true;
     }
@@ -37,7 +37,7 @@ public class BirdComponent : MonoBehaviour
             if (elapsedTime - lastUpdateTime > 0.1f)
             {
                 lastUpdateTime = elapsedTime;
-                sprite.sprite = spriteAtlases[animIndex % spriteAtlases.Count];
+                sprite.sprite = skinFrames[animIndex % skinFrames.Count];
                 animIndex++;
             }
         }
@@ -47,9 +47,9 @@ public class BirdComponent : MonoBehaviour
     {
         SpriteAtlas spriteAtlas = Resources.Load<SpriteAtlas>("SkinsUI");
         sprite.sprite = spriteAtlas.GetSprite("skin_" + UnitySingleton<PlayerMan>.Instance.GetCurrentSkinId(ItemType.SKIN));
-        spriteAtlases.Clear();
-        spriteAtlases.Add(spriteAtlas.GetSprite("skin_" + UnitySingleton<PlayerMan>.Instance.GetCurrentSkinId(ItemType.SKIN)));
-        spriteAtlases.Add(spriteAtlas.GetSprite("skin_" + UnitySingleton<PlayerMan>.Instance.GetCurrentSkinId(ItemType.SKIN) + "_2"));
+        skinFrames.Clear();
+        skinFrames.Add(spriteAtlas.GetSprite("skin_" + UnitySingleton<PlayerMan>.Instance.GetCurrentSkinId(ItemType.SKIN)));
+        skinFrames.Add(spriteAtlas.GetSprite("skin_" + UnitySingleton<PlayerMan>.Instance.GetCurrentSkinId(ItemType.SKIN) + "_2"));
     }
 
     public void SwitchDead()
@@ -73,9 +73,9 @@ public class BirdComponent : MonoBehaviour
         if (progressValue > 0)
         {
             progress.SetActive(true);
-            var width = PROGRESS_WIDTH * progressValue;
+            var width = progressWidth * progressValue;
             topProgress.size = new Vector2(width, topProgress.size.y);
-            topProgress.gameObject.transform.localPosition = new Vector3(-(PROGRESS_WIDTH - width) * 0.5f, 0, 0);
+            topProgress.gameObject.transform.localPosition = new Vector3(-(progressWidth - width) * 0.5f, 0, 0);
             return;
         }
         progress.SetActive(false);
@@ -85,9 +85,9 @@ public class BirdComponent : MonoBehaviour
     {
         Transform trans = sprite.transform;
         Vector3 oldScale = Vector3.one;
-        Sequence m_sequence = DOTween.Sequence();
-        m_sequence.Append(trans.DOScale(new Vector3(oldScale.x * 1.1f, oldScale.y * 0.9f, oldScale.z * 1), 0.05f).SetEase(Ease.OutElastic));
-        m_sequence.Append(trans.DOScale(new Vector3(oldScale.x * 0.95f, oldScale.y * 1.05f, oldScale.z * 1), 0.05f).SetEase(Ease.OutElastic));
-        m_sequence.Append(trans.DOScale(new Vector3(oldScale.x * 1f, oldScale.y * 1f, oldScale.z * 1), 0.05f).SetEase(Ease.OutElastic));
+        Sequence sequence = DOTween.Sequence();
+        sequence.Append(trans.DOScale(new Vector3(oldScale.x * 1.1f, oldScale.y * 0.9f, oldScale.z * 1), 0.05f).SetEase(Ease.OutElastic));
+        sequence.Append(trans.DOScale(new Vector3(oldScale.x * 0.95f, oldScale.y * 1.05f, oldScale.z * 1), 0.05f).SetEase(Ease.OutElastic));
+        sequence.Append(trans.DOScale(new Vector3(oldScale.x * 1f, oldScale.y * 1f, oldScale.z * 1), 0.05f).SetEase(Ease.OutElastic));
     }
 }

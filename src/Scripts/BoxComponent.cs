@@ -80,14 +80,14 @@ public class BoxComponent : MonoBehaviour
 
     private void ShowTableView()
     {
-        var resPrefabs = Resources.Load<GameObject>("Prefabs/ChestItem");
+        var cellPrefab = Resources.Load<GameObject>("Prefabs/ChestItem");
 
         int configIdx = 0;
         for (int i = 0; i < COL_COUNT; i++)
         {
             for (int j = 0; j < ROW_COUNT; j++)
             {
-                GameObject cell = Instantiate(resPrefabs, Vector3.zero, Quaternion.identity);
+                GameObject cell = Instantiate(cellPrefab, Vector3.zero, Quaternion.identity);
                 cell.transform.SetParent(ndContainer.transform);
                 cell.GetComponent<BoxItemComponent>().InitWith(configs[configIdx], configIdx);
 
@@ -106,7 +106,7 @@ public class BoxComponent : MonoBehaviour
         {
             if (b)
             {
-                UnitySingleton<PlayerMan>.Instance.SetCurrentKeyCount(3);
+                UnitySingleton<PlayerMan>.Instance.SetCurrentKeyCount(KEY_COUNT);
                 UpdateKey();
             }
         });

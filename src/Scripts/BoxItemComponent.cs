@@ -55,10 +55,10 @@ public class BoxItemComponent : MonoBehaviour
         gameObject.GetComponent<Animator>().Play("FlopAnim");
     }
 
-    public void InitWith(BoxConfig data, int i)
+    public void InitWith(BoxConfig data, int index)
     {
         opened = false;
-        idx = i;
+        idx = index;
         ndItem.SetActive(false);
         ndBox.SetActive(true);
     }

@@ -21,9 +21,9 @@ public class CardComponent : MonoBehaviour
     bool endShuffleAudio = false;
     bool shuffled = false;
 
-    public void InitWith(Action c)
+    public void InitWith(Action onClose)
     {
-        closeCallback = c;
+        closeCallback = onClose;
         cardList = UnitySingleton<ConfigMan>.Instance.cardConfigList;
         for (int i = 0; i < cardList.Count; i++)
         {
@@ -53,7 +53,7 @@ public class CardComponent : MonoBehaviour
             comp.enabledClick = false;
             node.transform.localPosition = Vector3.zero;
 
-            int flag = (i % 2 == 0) ? 1 : -1;
+            int direction = (i % 2 == 0) ? 1 : -1;
             float showCardBackDelayTime = 2.5f;
 
             DOTween.Sequence()
@@ -67,13 +67,13 @@ public class CardComponent : MonoBehaviour
             .AppendInterval(1f)
             .Append(node.transform.DOLocalMove(Vector3.zero, animTime))
             .AppendCallback(() => OnShowShuffleAudio())
-            .Append(node.transform.DOLocalMove(new Vector3(flag * doAnimLength, 0, 0), animTime * 0.2f))
+            .Append(node.transform.DOLocalMove(new Vector3(direction * doAnimLength, 0, 0), animTime * 0.2f))
             .Append(node.transform.DOLocalMove(new Vector3(0, 0, 0), animTime * 0.2f))
-            .Append(node.transform.DOLocalMove(new Vector3(-flag * doAnimLength, 0, 0), animTime * 0.2f))
+            .Append(node.transform.DOLocalMove(new Vector3(-direction * doAnimLength, 0, 0), animTime * 0.2f))
             .Append(node.transform.DOLocalMove(new Vector3(0, 0, 0), animTime * 0.2f))
-            .Append(node.transform.DOLocalMove(new Vector3(flag * doAnimLength, 0, 0), animTime * 0.2f))
+            .Append(node.transform.DOLocalMove(new Vector3(direction * doAnimLength, 0, 0), animTime * 0.2f))
             .Append(node.transform.DOLocalMove(new Vector3(0, 0, 0), animTime * 0.2f))
-            .Append(node.transform.DOLocalMove(new Vector3(-flag * doAnimLength, 0, 0), animTime * 0.2f))
+            .Append(node.transform.DOLocalMove(new Vector3(-direction * doAnimLength, 0, 0), animTime * 0.2f))
             .Append(node.transform.DOLocalMove(new Vector3(0, 0, 0), animTime * 0.2f))
             .AppendCallback(() => OnEndShuffleAudio())
             .Append(node.transform.DOLocalMove(comp.startPos, animTime))

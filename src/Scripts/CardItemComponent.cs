@@ -20,12 +20,12 @@ public class CardItemComponent : MonoBehaviour
     System.Action showCardCallback;
     System.Action animEndCallback;
 
-    public void InitWith(CardConfig data, System.Action s, System.Action a)
+    public void InitWith(CardConfig data, System.Action onShowCard, System.Action onAnimEnd)
     {
         cardData = data;
         lblCount.text = "x" + data.count;
-        showCardCallback = s;
-        animEndCallback = a;
+        showCardCallback = onShowCard;
+        animEndCallback = onAnimEnd;
     }
 
     public void OnCardClicked()

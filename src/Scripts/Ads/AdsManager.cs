@@ -58,7 +58,7 @@ public class AdsManager: UnitySingleton<AdsManager> {
         for(int i = 1; i <= placeCount; i++) {
             AdsPlace place = (AdsPlace)i;
             AdPlaceInfo adInfo = new AdPlaceInfo();
-            adInfo.interval = 120 * 1000;
+            adInfo.interval = Constant.AdInterval;
             adInfo.lastShowTime = Utils.Instance.GetTotalMilliseconds(System.DateTime.Now);
             adPlaceMap.Add(place, adInfo);
         }
@@ -126,8 +126,8 @@ public class AdsManager: UnitySingleton<AdsManager> {
         }
 
         AdPlaceInfo info = adPlaceMap[place];
-        string str = "default";
-        if(!IsInterstitialAdReady(str)) {
+        string placement = "default";
+        if(!IsInterstitialAdReady(placement)) {
             Dictionary<string, string> param = new Dictionary<string, string>();
             param.Add("name", GetAdsPlaceName(place));
             AnalyseManager.Instance.TrackEvent("WatchISNotReady", param);
@@ -163,7 +163,7 @@ public class AdsManager: UnitySingleton<AdsManager> {
         AnalyseManager.Instance.TrackEvent("WatchISSourceStart", param2);
 
         EnabledInterstitial(false);
-        AndroidUtils.Instance.CallStatic("showInterstitalAd", str);
+        AndroidUtils.Instance.CallStatic("showInterstitalAd", placement);
         return true;
     }
 
@@ -181,8 +181,7 @@ public class AdsManager: UnitySingleton<AdsManager> {
     }
 
     public void SetInterstitialShowed(AdsPlace place) {
-        AdPlaceInfo info = adPlaceMap[place];
-        info.lastShowTime = Utils.Instance.GetTotalMilliseconds(System.DateTime.Now);
+        adPlaceMap[place].lastShowTime = Utils.Instance.GetTotalMilliseconds(System.DateTime.Now);
     }
 
     public bool IsRewardVideoReady() {
@@ -207,8 +206,8 @@ public class AdsManager: UnitySingleton<AdsManager> {
         disableInterstitialTime = Utils.Instance.GetTotalMilliseconds(System.DateTime.Now) + seconds * 1000;
     }
 
-    public void OnAdFinished(string str) {
-        InterstitialReturnInfo returnInfo = JsonUtility.FromJson<InterstitialReturnInfo>(str);
+    public void OnAdFinished(string json) {
+        InterstitialReturnInfo returnInfo = JsonUtility.FromJson<InterstitialReturnInfo>(json);
         string channel = returnInfo.channelName;
         Debug.Log("channel :" + channel + " show interstitial ads finished");
         if(adListener != null) {
@@ -222,11 +221,10 @@ public class AdsManager: UnitySingleton<AdsManager> {
         EnabledInterstitial(true);
     }
 
-    public void OnVideoAdFinished(string str) {
+    public void OnVideoAdFinished(string json) {
         Debug.Log("NativeCallBack OnVideoAdFinished");
-        VideoReturnInfo returnInfo = JsonUtility.FromJson<VideoReturnInfo>(str);
-        bool skipped = returnInfo.isSkipped;
-        bool rewarded = !skipped;
+        VideoReturnInfo returnInfo = JsonUtility.FromJson<VideoReturnInfo>(json);
+        bool rewarded = !returnInfo.isSkipped;
         if(adListener != null) {
             adListener.OnRewardedVideoFinished(rewarded);
         }

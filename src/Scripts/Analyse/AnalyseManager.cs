@@ -33,8 +33,8 @@ public class AnalyseManager : UnitySingleton<AnalyseManager> {
         TrackEvent(name, new Dictionary<string, string>());
     }
 
-    public void TrackEvent(string name, Dictionary<string, string> obj) {
-        var info = JsonConvert.SerializeObject(obj);
+    public void TrackEvent(string name, Dictionary<string, string> param) {
+        var info = JsonConvert.SerializeObject(param);
         Debug.Log("trackEvent:" + name + ",param:" + info);
         AndroidUtils.Instance.CallStatic("trackEvent", name, info);
     }

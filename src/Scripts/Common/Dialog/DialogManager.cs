@@ -19,8 +19,7 @@ public class DialogManager : UnitySingleton<DialogManager> {
     private void CreateOverlay() {
         overLay = new GameObject("OverLay");
         Image overLayImg = overLay.AddComponent<Image>();
-        var spr = Resources.Load<UnityEngine.U2D.SpriteAtlas>("UI").GetSprite("white");
-        overLayImg.sprite = spr;
+        overLayImg.sprite = Resources.Load<UnityEngine.U2D.SpriteAtlas>("UI").GetSprite("white");
         overLayImg.type = Image.Type.Sliced;
         overLayImg.color = new Color(0f, 0f, 0f, 0.8f);
         overLay.GetComponent<RectTransform>().sizeDelta = new Vector2(1100, 1865);

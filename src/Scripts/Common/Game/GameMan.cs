@@ -118,22 +118,21 @@ public class GameMan: UnitySingleton<GameMan>
     //随机获得一个未解锁的皮肤
     public SkinConfig GetRandomSkinCfg(List<SkinConfig> skinList, ItemType itemType)
     {
-        List<SkinConfig> templist = new List<SkinConfig>();
+        List<SkinConfig> lockedSkins = new List<SkinConfig>();
         for (int i = 0; i < skinList.Count; i++)
         {
             SkinConfig item = skinList[i];
             if (!UnitySingleton<PlayerMan>.Instance.HasSkin(item.id, itemType))
             {
-                templist.Add(item);
+                lockedSkins.Add(item);
             }
         }
-        if (templist.Count <= 0)
+        if (lockedSkins.Count <= 0)
             return null;
         else
         {
-            int random = UnityEngine.Random.Range(0, templist.Count);
-            SkinConfig skinItem = templist[random];
-            return skinItem;
+            int random = UnityEngine.Random.Range(0, lockedSkins.Count);
+            return lockedSkins[random];
         }
     }
 
@@ -158,8 +157,7 @@ public class GameMan: UnitySingleton<GameMan>
             return;
         }
         int level = UnitySingleton<PlayerMan>.Instance.GetLevel();
-        int configsCount = Constant.MaxLevel;
-        if (level > configsCount)
+        if (level > Constant.MaxLevel)
         {
             poppedAllPassed = true;
             NoticeComponent.CreateAndPopYes(LocalizationManager.GetTranslation("all_completed"), () =>
@@ -202,8 +200,7 @@ public class GameMan: UnitySingleton<GameMan>
         failedCount = 0;
         UnitySingleton<PlayerMan>.Instance.ClearDiePosition();
         int level = UnitySingleton<PlayerMan>.Instance.GetLevel();
-        int configsCount = Constant.MaxLevel;
-        if (level <= configsCount)
+        if (level <= Constant.MaxLevel)
         {
             UnitySingleton<PlayerMan>.Instance.SetLevel(UnitySingleton<PlayerMan>.Instance.GetLevel() + 1);
         }
@@ -259,29 +256,27 @@ public class GameMan: UnitySingleton<GameMan>
 
     public long GetWheelLeftTime()
     {
-        long leftTime = UnitySingleton<PlayerMan>.Instance.GetLastWheelTime() + Constant.FreeWheelHours*3600 - UnitySingleton<Utils>.Instance.GetTotalMilliseconds(DateTime.Now);
-        return leftTime;
+        return UnitySingleton<PlayerMan>.Instance.GetLastWheelTime() + Constant.FreeWheelHours*Constant.OneHourSeconds - UnitySingleton<Utils>.Instance.GetTotalMilliseconds(DateTime.Now);
     }
     public SkinConfig GetRandomSkin(SkinType skinType, ItemType itemType)
     {
         List<SkinConfig> skinList = UnitySingleton<ConfigMan>.Instance.GetSkinListByType(skinType, itemType);
-        List<SkinConfig> templist = new List<SkinConfig>();
+        List<SkinConfig> lockedSkins = new List<SkinConfig>();
         for (int i = 0; i < skinList.Count; i++)
         {
             SkinConfig item = skinList[i];
             if (!UnitySingleton<PlayerMan>.Instance.HasSkin(item.id,itemType))
             {
-                templist.Add(item);
+                lockedSkins.Add(item);
             }
         }
 
-        if (templist.Count <= 0)
+        if (lockedSkins.Count <= 0)
             return null;
         else
         {
-            int random = UnityEngine.Random.Range(0, templist.Count);
-            SkinConfig skinItem = templist[random];
-            return skinItem;
+            int random = UnityEngine.Random.Range(0, lockedSkins.Count);
+            return lockedSkins[random];
         }
     }
 
