@@ -441,12 +441,12 @@ public class GameView : MonoBehaviour
         Transform trans = bird.transform;
         trans.Translate(0, 0.7f, 0);
         trans.DOMoveY(trans.transform.position.y + 0.35f, 0.1f);
-        Vector3 v1 = Vector3.one;
+        Vector3 oldScale = Vector3.one;
         Sequence sq = DOTween.Sequence();
         // 这个动画的效果不错
-        sq.Append(trans.DOScale(new Vector3(v1.x * 1.1f, v1.y * 0.9f, v1.z * 1.0f), 0.05f).SetEase(Ease.OutElastic));
-        sq.Append(trans.DOScale(new Vector3(v1.x * 0.95f, v1.y * 1.05f, v1.z * 1.0f), 0.05f).SetEase(Ease.OutElastic));
-        sq.Append(trans.DOScale(new Vector3(v1.x * 1.0f, v1.y * 1.0f, v1.z * 1.0f), 0.05f).SetEase(Ease.OutElastic));
+        sq.Append(trans.DOScale(new Vector3(oldScale.x * 1.1f, oldScale.y * 0.9f, oldScale.z * 1.0f), 0.05f).SetEase(Ease.OutElastic));
+        sq.Append(trans.DOScale(new Vector3(oldScale.x * 0.95f, oldScale.y * 1.05f, oldScale.z * 1.0f), 0.05f).SetEase(Ease.OutElastic));
+        sq.Append(trans.DOScale(new Vector3(oldScale.x * 1.0f, oldScale.y * 1.0f, oldScale.z * 1.0f), 0.05f).SetEase(Ease.OutElastic));
         AudioPlayer.Instance.Vibrate("Light");
 	}
 
