@@ -158,9 +158,9 @@ public class AdsManager: UnitySingleton<AdsManager> {
         lastInterstitialTime = current;
 
         currentPlace = place;
-        Dictionary<string, string> param2 = new Dictionary<string, string>();
-        param2.Add("name", GetAdsPlaceName(place));
-        AnalyseManager.Instance.TrackEvent("WatchISSourceStart", param2);
+        Dictionary<string, string> startParam = new Dictionary<string, string>();
+        startParam.Add("name", GetAdsPlaceName(place));
+        AnalyseManager.Instance.TrackEvent("WatchISSourceStart", startParam);
 
         EnabledInterstitial(false);
         AndroidUtils.Instance.CallStatic("showInterstitalAd", placement);
@@ -197,8 +197,8 @@ public class AdsManager: UnitySingleton<AdsManager> {
         AndroidUtils.Instance.CallStatic("showRewardVideoAd", placement);
     }
 
-    public void EnabledInterstitial(bool e) {
-        enabledInterstitialAd = e;
+    public void EnabledInterstitial(bool enable) {
+        enabledInterstitialAd = enable;
     }
 
 

@@ -22,7 +22,7 @@ public class TipsComponent : MonoBehaviour
     {
         var canvasGo = GameObject.Find("Canvas");
         this.transform.SetParent(canvasGo.transform);
-        this.transform.localScale = 1 * Vector3.one;
+        this.transform.localScale = Vector3.one;
         this.transform.position = new Vector3(Screen.width * 0.5f, Screen.height * 0.5f, 0);
         this.transform.SetAsLastSibling();
     }

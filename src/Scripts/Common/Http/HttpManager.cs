@@ -15,17 +15,17 @@ public class HttpManager : UnitySingleton<HttpManager> {
         UnityWebRequest www = UnityWebRequest.Get(httpGetUrl);
         yield return www.SendWebRequest();
 
-        bool suc = true;
+        bool success = true;
         string text;
         if (www.isNetworkError || www.isHttpError) {
-            suc = false;
+            success = false;
             text = www.error;
         } else {
             text = www.downloadHandler.text;
         }
 
         if(httpGetAction != null) {
-            httpGetAction(suc, text);
+            httpGetAction(success, text);
         }
     }
 }

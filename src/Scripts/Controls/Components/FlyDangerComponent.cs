@@ -58,7 +58,7 @@ public class FlyDangerComponent : DangerComponent
             return;
         }
 
-        if (!canMove && transform.transform.position.x - UnitySingleton<GameMan>.Instance.GetBirdPosition().x < triggerGridCount)
+        if (!canMove && transform.position.x - UnitySingleton<GameMan>.Instance.GetBirdPosition().x < triggerGridCount)
         {
             canMove = true;
         }
